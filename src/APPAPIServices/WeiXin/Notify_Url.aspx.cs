@@ -1,0 +1,199 @@
+using Raldatro.Framework.Log;
+using System;
+using System.Text;
+using System.Web;
+using System.Web.UI;
+using Raldatro.Framework.ToolKit.Event;
+using Raldatro.Framework.ToolKit.Cache;
+using Raldatro.OpenApi.WeiXin.Extended.Util;
+using Raldatro.OpenApi.WeiXin.Extended.Data;
+using Raldatro.OpenApi.WeiXin.Extended;
+using Raldatro.GpsBasicsBll.WeiXin;
+using Raldatro.GpsBasicsBll.UserInfo;
+using Raldatro.LocationService.Infrastructure;
+using Raldatro.GpsModel.Payments;
+using Raldatro.Framework.Data;
+using Raldatro.GpsModel.States;
+using Raldatro.Framework.Http.Web;
+using Raldatro.GpsBasicsBll.Recharge;
+using Raldatro.XMLSystem;
+
+namespace Raldatro.APPAPIServices
+{
+    public partial class Notify_Url : System.Web.UI.Page
+    {
+        /// <summary>
+        /// 附加业务 > alarmNotify:提醒报警短信
+        /// </summary>
+        private string alarmNotifyTips = "alarmNotify";
+        /// <summary>
+        /// 附加业务 > servicefee：年费
+        /// </summary>
+        private string serviceFeeTips = "serviceFee";
+        //处理交易订单
+        private static Object Lock_Obj = new Object();
+        private bool SetHandleKey(string key)
+        {
+            try
+            {
+                CacheObjExpirePool objECache = new CacheObjExpirePool();
+                object objCache = objECache.Get(key);
+                if (objCache != null) return false;
+                lock (Lock_Obj)
+                {
+                    objCache = objECache.Get(key);
+                    if (objCache != null) return false;
+                    objECache.Set(key, true, new TimeSpan(0, 10, 0));
+                }
+                return true;
+            }
+            catch
+            {
+                return true;
+            }
+        }
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            try
+            {
+                var inputStream = Request.InputStream;
+                var sr = new System.IO.StreamReader(inputStream, Encoding.UTF8);
+                var returnOrder = sr.ReadToEnd();
+                var orderResult = XmlSerializer.Deserialize<OrderQueryReturn>(returnOrder);
+                var fallResult = new NotifyResult();
+                Logger.Debug(string.Format("Contoso充值回调G.s：{0}", orderResult.ToJson()), null);
+                if (orderResult.return_code == "SUCCESS" && orderResult.result_code == "SUCCESS")
+                {
+                    //查看是否处理过该订单
+                    if (!SetHandleKey(string.Format("D.P:{0}", orderResult.transaction_id)))
+                    {
+                        fallResult.return_code = "SUCCESS";
+                        fallResult.return_msg = "成功";
+                        XmlSerializer.Serialize(fallResult).Save(Response.OutputStream);
+                        Logger.DebugFormat("微信订单重复回调【{0}】，商户【{1}】", orderResult.transaction_id, orderResult.out_trade_no);
+                        return;
+                    }
+                    var wxService = new MessageServerMultiples().Get(orderResult.appid);
+                    fallResult = wxService.GetPlaceAnOrder().GetUnifiedorderInfo(orderResult);
+                    var reFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
+                    var niLoad = reFactory.CreatePaymentsInfo();
+                    var nBill = reFactory.CreatePaymentsBill();
+                    var notify = niLoad.Load(orderResult.out_trade_no);
+                    if (notify == null)
+                    {
+                        fallResult.return_code = "FALL";
+                        fallResult.return_msg = "失败";
+                        XmlSerializer.Serialize(fallResult).Save(Response.OutputStream);
+                        Logger.DebugFormat("未获取到订单记录【{0}】，商户【{1}】", orderResult.transaction_id, orderResult.out_trade_no);
+                        return;
+                    }
+                    notify.TradeState = TradeType.SUCCESS;
+                    notify.EndTime = DateTime.UtcNow;
+                    var notifyBill = new PaymentsBill();
+                    var mapper = new DataMapper();
+                    mapper.Copy(notify, notifyBill);
+                    var attach = "";
+                    if (notifyBill.Attach != alarmNotifyTips)
+                    {
+                        attach = string.Format("imei:{0}", notifyBill.Attach);
+                        var GpsUserServerConfig = new GpsUserServerConfigBll().LoadOrDefaultNull(notifyBill.Attach);
+                        if (GpsUserServerConfig != null && !string.IsNullOrEmpty(GpsUserServerConfig.ICCID))
+                        {
+                            attach += string.Format(",ICCID:{0}", GpsUserServerConfig.ICCID);
+                        }
+
+
+                        int mouthValue = 12;
+                        var productId = notify.AppName;
+                        var productConfig = XMLAPI.confings(productId);
+                        if (productConfig == null)
+                        {
+                            mouthValue = 12;
+                        }
+                        else
+                        {
+                            try
+                            {
+                                var configCollect = productConfig.Split(',');
+                                foreach (var item in configCollect)
+                                {
+                                    var configValue = item.Split(':');
+                                    if (int.Parse(configValue[1]) == notify.TotalFee) mouthValue = int.Parse(configValue[0]);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                mouthValue = 12;
+                            }
+                        }
+                        SetServiceTime(notify.Attach, mouthValue);
+                    }
+                    else
+                    {
+                        new RechargeCoin().AddCoin(notifyBill);
+                    }
+                    notifyBill.TradeState = notify.TradeState;
+                    notifyBill.CommodityType = notify.CommodityType;
+                    notifyBill.TerminalType = notify.TerminalType;
+                    notifyBill.Attach = attach;
+                    nBill.Insert(notifyBill);
+                    niLoad.Delete(notify);
+                    Logger.DebugFormat("微信支付回调成功插入消费记录：{0}", notifyBill.ToJson());
+                    reFactory.GetUnitOfWork().Commit();
+                }
+                else
+                {
+                    fallResult.return_code = "FALL";
+                    fallResult.return_msg = "失败";
+                }
+                XmlSerializer.Serialize(fallResult).Save(Response.OutputStream);
+                Logger.DebugFormat("微信回调响应【{0}】", fallResult.ToJson());
+            }
+            catch (Exception dex)
+            {
+                Logger.Error(string.Format("微信延期回调【{0}】", dex.Message), dex);
+            }
+        }
+        /// <summary>
+        /// 设置平台服务时间
+        /// </summary>
+        /// <param name="macid"></param>
+        /// <param name="month"></param>
+        private void SetServiceTime(string macid, int month)
+        {
+            Logger.DebugFormat("延期平台服务时间:{0},延期（{1}）个月", macid, month);
+            var reFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
+            var updatUser = reFactory.CreateGpsUser();
+            var userBll = new Raldatro.GpsBasicsBll.UserInfo.GpsUserBll();
+            var gpsUser = userBll.LoadByMacid(macid);
+            //延长到期时间与报警时间
+            gpsUser.out_time = gpsUser.out_time.AddMonths(month);
+            gpsUser.blockdate = gpsUser.blockdate.AddMonths(month);
+            updatUser.Update(gpsUser);
+            reFactory.GetUnitOfWork().Commit();
+            EventNotice(new GpsBasicsBll.Events.Datas.Users.ModifyUserExpirationEvent()
+            {
+                Id = gpsUser.Id,
+                Macid = gpsUser.macid,
+                SortId = gpsUser.SortID,
+                Time = gpsUser.out_time //到期时间
+            });
+            EventNotice(new GpsBasicsBll.Events.Datas.Users.ModifyBlockExpirationEvent()
+            {
+                Id = gpsUser.Id,
+                Macid = gpsUser.macid,
+                SortId = gpsUser.SortID,
+                Time = gpsUser.blockdate //报警服务到期时间
+            });
+        }
+
+        private void EventNotice(GpsBasicsBll.Events.Datas.Users.ModifyUserExpirationEvent eventData)
+        {
+            EventBus.Instance.Publish(eventData);
+        }
+        private void EventNotice(GpsBasicsBll.Events.Datas.Users.ModifyBlockExpirationEvent eventData)
+        {
+            EventBus.Instance.Publish(eventData);
+        }
+    }
+}
