@@ -17,7 +17,7 @@ namespace APPAPIServices
             string subject = "找回密码成功";
             string body = "用户名:" + Request.Params["uid"] + "\n密码:" + Request.Params["pass"];
             SmtpClient Client = new SmtpClient();
-            Client.Host = smtpList[1];
+            Client.Host = Raldatro.XMLSystem.XMLAPI.confings("SMTP_HOST") ?? smtpList[1];
             Client.UseDefaultCredentials = false;
             Client.Credentials = new NetworkCredential("noreply@mail.example", "SMTP_PASSWORD");
             Client.DeliveryMethod = SmtpDeliveryMethod.Network;

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="GetDataService.aspx.cs" Inherits="Raldatro.APPAPIServices.GetDataService" %>

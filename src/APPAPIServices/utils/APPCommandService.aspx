@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="APPCommandService.cs" Inherits="Raldatro.APPAPIServices.utils.APPCommandService" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ajax.ashx.cs" Class="Raldatro.APPAPIServices.utils.ajax" %>

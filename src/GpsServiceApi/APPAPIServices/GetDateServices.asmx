@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="GetDateServices.asmx.cs" Class="APPAPIServices.GetDateServices" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="emailSend.aspx.cs" Inherits="APPAPIServices.emailSend" %>

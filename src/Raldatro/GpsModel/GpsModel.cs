@@ -1,0 +1,56 @@
+using System;
+
+namespace Raldatro.GpsModel
+{
+    /// <summary>
+    /// 设备用户（一台在用的设备）
+    /// </summary>
+    public class GpsUser
+    {
+        public Guid Id { get; set; }
+        public string macid { get; set; }
+        public string fullName { get; set; }
+        public string platenumber { get; set; }
+        public string password { get; set; }
+        public Guid SortID { get; set; }
+        public DateTime out_time { get; set; }
+        public DateTime blockdate { get; set; }
+        public int monthly { get; set; }
+        public int coin { get; set; }
+        public string authority { get; set; }
+        public double lat { get; set; }
+        public double lng { get; set; }
+        public double speed { get; set; }
+        public int course { get; set; }
+        public DateTime gpsTime { get; set; }
+    }
+
+    /// <summary>
+    /// 客户账户：deepth 1、2 为服务商，grade 8 为个人
+    /// </summary>
+    public class GpsUserSort
+    {
+        public Guid Id { get; set; }
+        public Guid ParentId { get; set; }
+        public string username { get; set; }
+        public string password { get; set; }
+        public string deptname { get; set; }
+        public int deepth { get; set; }
+        public int grade { get; set; }
+        public string phone { get; set; }
+        public string email { get; set; }
+        public string authority { get; set; }
+    }
+
+    /// <summary>
+    /// 库存设备
+    /// </summary>
+    public class GpsEquipment
+    {
+        public Guid Id { get; set; }
+        public string macid { get; set; }
+        public string macname { get; set; }
+        public string mactype { get; set; }
+        public string cmdPwd { get; set; }
+    }
+}

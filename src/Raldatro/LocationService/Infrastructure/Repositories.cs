@@ -1,0 +1,198 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Web;
+using Newtonsoft.Json;
+using Raldatro.GpsModel;
+using Raldatro.GpsModel.Advertisings;
+
+namespace Raldatro.LocationService.Infrastructure
+{
+    public interface IRepository<T> where T : class
+    {
+        /// <summary>
+        /// 按属性 Id 取，没有时为 null
+        /// </summary>
+        T Load(object id);
+        IQueryable<T> Query();
+        void Insert(T entity);
+        /// <summary>
+        /// 替换 Id 相同的行
+        /// </summary>
+        void Update(T entity);
+        void Delete(T entity);
+    }
+
+    public interface IUnitOfWork
+    {
+        void Commit();
+    }
+
+    public interface IRepositoryFactory
+    {
+        IRepository<GpsUser> CreateGpsUser();
+        IRepository<GpsUserSort> CreateGpsUserSort();
+        IRepository<PictureAdvertisement> CreatePictureAdvertisement();
+        IRepository<T> Create<T>() where T : class;
+        IUnitOfWork GetUnitOfWork();
+    }
+
+    public interface IFileStoreFactory
+    {
+        IFileStore CreateFileStore<T>();
+    }
+
+    public interface IFileStore
+    {
+        byte[] Get(string name);
+    }
+
+    /// <summary>
+    /// 服务定位：仓储工厂每个请求一个（存于 HttpContext.Items）
+    /// </summary>
+    public class ServiceLocator
+    {
+        public static readonly ServiceLocator Instance = new ServiceLocator();
+
+        public T GetService<T>() where T : class
+        {
+            if (typeof(T) == typeof(IFileStoreFactory)) return new FileStoreFactory() as T;
+            var context = HttpContext.Current;
+            var factory = context == null ? null : context.Items[typeof(T)] as T;
+            if (factory == null)
+            {
+                factory = new JsonRepositoryFactory() as T;
+                if (context != null) context.Items[typeof(T)] = factory;
+            }
+            return factory;
+        }
+    }
+
+    /// <summary>
+    /// 每种实体一个 JSON 数组文件 App_Data/&lt;类型名&gt;.json，代替平台的 SQL 数据库
+    /// </summary>
+    public class JsonRepositoryFactory : IRepositoryFactory, IUnitOfWork
+    {
+        internal static readonly object FileLock = new object();
+
+        internal static string DataPath(string name)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", name);
+        }
+
+        private readonly Dictionary<Type, IJsonTable> tables = new Dictionary<Type, IJsonTable>();
+
+        public IRepository<GpsUser> CreateGpsUser() { return Create<GpsUser>(); }
+
+        public IRepository<GpsUserSort> CreateGpsUserSort() { return Create<GpsUserSort>(); }
+
+        public IRepository<PictureAdvertisement> CreatePictureAdvertisement() { return Create<PictureAdvertisement>(); }
+
+        public IRepository<T> Create<T>() where T : class
+        {
+            IJsonTable table;
+            if (!tables.TryGetValue(typeof(T), out table)) tables[typeof(T)] = table = new JsonRepository<T>();
+            return (IRepository<T>)table;
+        }
+
+        public IUnitOfWork GetUnitOfWork() { return this; }
+
+        /// <summary>
+        /// 写回本工厂读过的每张表
+        /// </summary>
+        public void Commit()
+        {
+            foreach (var table in tables.Values) table.Save();
+        }
+    }
+
+    internal interface IJsonTable
+    {
+        void Save();
+    }
+
+    public class JsonRepository<T> : IRepository<T>, IJsonTable where T : class
+    {
+        private static readonly PropertyInfo IdProperty = typeof(T).GetProperty("Id");
+
+        private readonly string path = JsonRepositoryFactory.DataPath(typeof(T).Name + ".json");
+
+        private readonly List<T> rows;
+
+        public JsonRepository()
+        {
+            lock (JsonRepositoryFactory.FileLock)
+            {
+                rows = File.Exists(path) ? JsonConvert.DeserializeObject<List<T>>(File.ReadAllText(path), Extend.JsonSettings) : null;
+            }
+            rows = rows ?? new List<T>();
+        }
+
+        public T Load(object id)
+        {
+            return rows.FirstOrDefault(row => Equals(IdProperty.GetValue(row, null), id));
+        }
+
+        public IQueryable<T> Query()
+        {
+            return rows.AsQueryable();
+        }
+
+        public void Insert(T entity)
+        {
+            if (Equals(IdProperty.GetValue(entity, null), Guid.Empty)) IdProperty.SetValue(entity, Guid.NewGuid(), null);
+            rows.Add(entity);
+        }
+
+        public void Update(T entity)
+        {
+            var index = rows.FindIndex(row => Equals(IdProperty.GetValue(row, null), IdProperty.GetValue(entity, null)));
+            if (index >= 0) rows[index] = entity;
+        }
+
+        public void Delete(T entity)
+        {
+            rows.RemoveAll(row => Equals(IdProperty.GetValue(row, null), IdProperty.GetValue(entity, null)));
+        }
+
+        public void Save()
+        {
+            lock (JsonRepositoryFactory.FileLock)
+            {
+                File.WriteAllText(path, JsonConvert.SerializeObject(rows, Formatting.Indented, Extend.JsonSettings));
+            }
+        }
+    }
+
+    /// <summary>
+    /// 文件存储 App_Data/Files/&lt;类型名&gt;/&lt;文件名&gt;
+    /// </summary>
+    public class FileStoreFactory : IFileStoreFactory
+    {
+        public IFileStore CreateFileStore<T>()
+        {
+            return new FileStore(typeof(T).Name);
+        }
+    }
+
+    public class FileStore : IFileStore
+    {
+        private readonly string folder;
+
+        public FileStore(string folder)
+        {
+            this.folder = folder;
+        }
+
+        public byte[] Get(string name)
+        {
+            lock (JsonRepositoryFactory.FileLock)
+            {
+                return File.ReadAllBytes(Path.Combine(JsonRepositoryFactory.DataPath("Files"), folder, Path.GetFileName(name)));
+            }
+        }
+    }
+}
