@@ -17,4 +17,3 @@ namespace Raldatro.OpenApi.WeiXin.Extended.Services { }
 // 类型由后续 issue 带入
 namespace Raldatro.GpsModel.States { }
 namespace Raldatro.GpsModel.Payments { }
-namespace Raldatro.GpsBasicsBll.UserInfo { }

@@ -54,7 +54,7 @@ namespace APPAPIServices.Tests
         {
             var folder = Path.Combine(Site.AppData, "Files", "PictureAdvertisement");
             Directory.CreateDirectory(folder);
-            var newest = DateTime.UtcNow.AddYears(10);
+            var newest = Site.Rows<PictureAdvertisement>().Select(p => p.AddTime).DefaultIfEmpty(DateTime.UtcNow).Max().AddDays(3);
             var names = Enumerable.Range(0, 3).Select(i => Site.Unique() + (i == 0 ? ".png" : ".jpg")).ToArray();
             for (var i = 0; i < 3; i++)
             {

@@ -54,3 +54,26 @@ namespace Raldatro.GpsModel
         public string cmdPwd { get; set; }
     }
 }
+
+namespace Raldatro.GpsModel
+{
+    /// <summary>
+    /// 下发给设备的命令，网关回复后 IsOK 为 true、Msg 为设备的回复
+    /// </summary>
+    public class EquipmentCmd
+    {
+        public Guid Id { get; set; }
+        public string macid { get; set; }
+        public Raldatro.EquipmentCommand.CommandTypeEnum CmdType { get; set; }
+        public string Param { get; set; }
+        public DateTime SendTime { get; set; }
+        public bool IsOK { get; set; }
+        public string Msg { get; set; }
+    }
+
+    public enum ResponseTypeEnum
+    {
+        OK,
+        CmdFail
+    }
+}

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using Raldatro.Authe;
+using Raldatro.EquipmentCommand;
 using Raldatro.GpsBasicsBll;
+using Raldatro.GpsBasicsBll.Command;
 using Raldatro.LocationService.Dtos.LoginDtos;
 using Raldatro.LocationService.Infrastructure;
 
@@ -15,6 +18,7 @@ namespace Raldatro.Application.Api
         {
             Register<LoginSystemHandler>("loginSystem");
             Register<LoginOutHandler>("LoginOut");
+            Register<UserStatusHandler>("setUserStatus");
         }
     }
 
@@ -56,6 +60,32 @@ namespace Raldatro.Application.Api
         {
             TokenManags.Remove(Param("mds"));
             return Factory.Success("退出成功").ToJson();
+        }
+    }
+
+    /// <summary>
+    /// 设防撤防、断油电
+    /// </summary>
+    public class UserStatusHandler : HandleResponseBase
+    {
+        private static readonly Dictionary<string, CommandTypeEnum> States = new Dictionary<string, CommandTypeEnum>
+        {
+            { "DEFENSE", CommandTypeEnum.DEFENSE },
+            { "UNDEFENSE", CommandTypeEnum.UNDEFENSE },
+            { "OIL_CUT", CommandTypeEnum.OIL_CUT },
+            { "OIL_RESUME", CommandTypeEnum.OIL_RESUME }
+        };
+
+        public override object Output()
+        {
+            var session = Session;
+            if (session == null) return Factory.Fail("未登录或登录已失效", 401).ToJson();
+            if (!session.Role.IsAuthority(OperationAuthorityType.CMD_INTIAITIVE)) return Factory.Fail(CmmmandSendResultType.PERMISSION_DENIED.ToString()).ToJson();
+            CommandTypeEnum type;
+            if (!States.TryGetValue(Param("status") ?? "", out type)) return Factory.Fail(CmmmandSendResultType.SEND_FAIL.ToString()).ToJson();
+            var result = new CommandSend().SendData(Param("macid"), DateTime.UtcNow, type, "");
+            if (result.IsError) return Factory.Fail(result.CmmmandSendResult.ToString()).ToJson();
+            return Factory.Success("", new { cmdid = result.CommandId }).ToJson();
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -35,6 +34,7 @@ namespace Raldatro.LocationService.Infrastructure
     {
         IRepository<GpsUser> CreateGpsUser();
         IRepository<GpsUserSort> CreateGpsUserSort();
+        IRepository<EquipmentCmd> CreateEquipmentCmd();
         IRepository<PictureAdvertisement> CreatePictureAdvertisement();
         IRepository<T> Create<T>() where T : class;
         IUnitOfWork GetUnitOfWork();
@@ -88,6 +88,8 @@ namespace Raldatro.LocationService.Infrastructure
         public IRepository<GpsUser> CreateGpsUser() { return Create<GpsUser>(); }
 
         public IRepository<GpsUserSort> CreateGpsUserSort() { return Create<GpsUserSort>(); }
+
+        public IRepository<EquipmentCmd> CreateEquipmentCmd() { return Create<EquipmentCmd>(); }
 
         public IRepository<PictureAdvertisement> CreatePictureAdvertisement() { return Create<PictureAdvertisement>(); }
 
