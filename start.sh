@@ -27,6 +27,7 @@ start_site() {
   mkdir -p "$RUN/tmp"
   python3 "$ROOT/stubs/smtp.py" >"$RUN/smtp.log" 2>&1 & PIDS+=($!)
   python3 "$ROOT/stubs/gateway.py" >"$RUN/gateway.log" 2>&1 & PIDS+=($!)
+  python3 "$ROOT/stubs/services.py" >"$RUN/services.log" 2>&1 & PIDS+=($!)
   fastcgi-mono-server4 /applications=/:"$ROOT/src/" /socket=tcp:127.0.0.1:9000 >"$RUN/site.log" 2>&1 & PIDS+=($!)
   sed -e "s|@RUN@|$RUN|g" -e "s|@ROOT@|$ROOT|g" >"$RUN/nginx.conf" <<'CONF'
 worker_processes 1;

@@ -90,7 +90,7 @@ namespace Raldatro.APPAPIServices
             {
                 attach += string.Format(",ICCID:{0}", serverConfig.ICCID);
             }
-            paymentBill.TradeState = TradeType.Success;
+            paymentBill.TradeState = TradeType.SUCCESS;
             paymentBill.CommodityType = paymentsInfo.CommodityType;
             paymentBill.TerminalType = paymentsInfo.TerminalType;
             paymentBill.Attach = attach;

@@ -14,6 +14,3 @@ namespace Raldatro.GpsModel.UserCenter { }
 namespace Raldatro.GpsModel.VerifyMessage { }
 namespace Raldatro.LocationService.Dtos.BaseDtos { }
 namespace Raldatro.OpenApi.WeiXin.Extended.Services { }
-// 类型由后续 issue 带入
-namespace Raldatro.GpsModel.States { }
-namespace Raldatro.GpsModel.Payments { }

@@ -24,10 +24,10 @@ namespace APPAPIServices.Tests
         public static readonly string AppData = Path.Combine(Root, "src", "App_Data");
         private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 
-        public static HttpResponseMessage Send(string path, IDictionary<string, string> form = null)
+        public static HttpResponseMessage Send(string path, IDictionary<string, string> form = null, HttpContent body = null)
         {
-            var request = form == null ? new HttpRequestMessage(HttpMethod.Get, Url + path)
-                : new HttpRequestMessage(HttpMethod.Post, Url + path) { Content = new FormUrlEncodedContent(form) };
+            body = body ?? (form == null ? null : new FormUrlEncodedContent(form));
+            var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, Url + path) { Content = body };
             return client.SendAsync(request).Result;
         }
 

@@ -65,7 +65,7 @@ namespace Raldatro.APPAPIServices
                                 {
                                     visitor.Timeout = 3000;
                                     visitor.ContentType = "application/json";
-                                    visitor.PostContent("http://cardpackage.example/api/CardPackage/", new
+                                    visitor.PostContent(Raldatro.XMLSystem.XMLAPI.confings("CARD_PACKAGE_URL") ?? "http://cardpackage.example/api/CardPackage/", new
                                     {
                                         exeId = number[1],
                                         skey = number[0]

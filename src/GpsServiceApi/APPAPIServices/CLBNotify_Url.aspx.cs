@@ -56,9 +56,9 @@ namespace Raldatro.APPAPIServices
                         {
                             //验证当前金额 
                             if (paymentsInfo.TotalFee == int.Parse(result.total_fee)
-                                && paymentsInfo.TradeState != TradeType.SUCCES)
+                                && paymentsInfo.TradeState != TradeType.SUCCESS)
                             {
-                                paymentsInfo.TradeState = TradeType.SUCCES;
+                                paymentsInfo.TradeState = TradeType.SUCCESS;
 
                                 paymentsInfo.EndTime = DateTime.UtcNow;
 

@@ -1,4 +1,5 @@
 using System;
+using Raldatro.EquipmentCommand;
 
 namespace Raldatro.GpsModel
 {
@@ -53,10 +54,7 @@ namespace Raldatro.GpsModel
         public string mactype { get; set; }
         public string cmdPwd { get; set; }
     }
-}
 
-namespace Raldatro.GpsModel
-{
     /// <summary>
     /// 下发给设备的命令，网关回复后 IsOK 为 true、Msg 为设备的回复
     /// </summary>
@@ -64,7 +62,7 @@ namespace Raldatro.GpsModel
     {
         public Guid Id { get; set; }
         public string macid { get; set; }
-        public Raldatro.EquipmentCommand.CommandTypeEnum CmdType { get; set; }
+        public CommandTypeEnum CmdType { get; set; }
         public string Param { get; set; }
         public DateTime SendTime { get; set; }
         public bool IsOK { get; set; }
@@ -75,5 +73,15 @@ namespace Raldatro.GpsModel
     {
         OK,
         CmdFail
+    }
+
+    /// <summary>
+    /// 设备的服务配置（SIM 卡 ICCID）
+    /// </summary>
+    public class GpsUserServerConfig
+    {
+        public Guid Id { get; set; }
+        public string macid { get; set; }
+        public string ICCID { get; set; }
     }
 }

@@ -26,4 +26,15 @@ namespace Raldatro.GpsBasicsBll.UserInfo
                 ?? new GpsEquipment { macid = macid };
         }
     }
+
+    public class GpsUserServerConfigBll
+    {
+        /// <summary>
+        /// 按物理编号取服务配置，没有时为 null
+        /// </summary>
+        public GpsUserServerConfig LoadOrDefaultNull(string macid)
+        {
+            return ServiceLocator.Instance.GetService<IRepositoryFactory>().Create<GpsUserServerConfig>().Query().FirstOrDefault(o => o.macid == macid);
+        }
+    }
 }

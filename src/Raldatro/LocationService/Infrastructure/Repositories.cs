@@ -7,6 +7,7 @@ using System.Web;
 using Newtonsoft.Json;
 using Raldatro.GpsModel;
 using Raldatro.GpsModel.Advertisings;
+using Raldatro.GpsModel.Payments;
 
 namespace Raldatro.LocationService.Infrastructure
 {
@@ -35,6 +36,10 @@ namespace Raldatro.LocationService.Infrastructure
         IRepository<GpsUser> CreateGpsUser();
         IRepository<GpsUserSort> CreateGpsUserSort();
         IRepository<EquipmentCmd> CreateEquipmentCmd();
+        IRepository<DelayPlaceOrder> CreateDelayPlaceOrder();
+        IRepository<PaymentManage> CreatePaymentManage();
+        IRepository<PaymentsInfo> CreatePaymentsInfo();
+        IRepository<PaymentsBill> CreatePaymentsBill();
         IRepository<PictureAdvertisement> CreatePictureAdvertisement();
         IRepository<T> Create<T>() where T : class;
         IUnitOfWork GetUnitOfWork();
@@ -90,6 +95,14 @@ namespace Raldatro.LocationService.Infrastructure
         public IRepository<GpsUserSort> CreateGpsUserSort() { return Create<GpsUserSort>(); }
 
         public IRepository<EquipmentCmd> CreateEquipmentCmd() { return Create<EquipmentCmd>(); }
+
+        public IRepository<DelayPlaceOrder> CreateDelayPlaceOrder() { return Create<DelayPlaceOrder>(); }
+
+        public IRepository<PaymentManage> CreatePaymentManage() { return Create<PaymentManage>(); }
+
+        public IRepository<PaymentsInfo> CreatePaymentsInfo() { return Create<PaymentsInfo>(); }
+
+        public IRepository<PaymentsBill> CreatePaymentsBill() { return Create<PaymentsBill>(); }
 
         public IRepository<PictureAdvertisement> CreatePictureAdvertisement() { return Create<PictureAdvertisement>(); }
 

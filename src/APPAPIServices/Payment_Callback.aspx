@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Payment_Callback.aspx.cs" Inherits="Raldatro.APPAPIServices.Payment_Callback" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Notify_Url_Normal.aspx.cs" Inherits="Raldatro.APPAPIServices.Notify_Url_Normal" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="notity_url.aspx.cs" Inherits="Raldatro.APPAPIServices.notity_url" %>

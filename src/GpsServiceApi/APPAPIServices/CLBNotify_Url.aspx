@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="CLBNotify_Url.aspx.cs" Inherits="Raldatro.APPAPIServices.CLBNotify_Url" %>

@@ -1,0 +1,8 @@
+using Raldatro.OpenApi.WeiXin.Extended;
+
+namespace Raldatro.GpsBasicsBll.WeiXin
+{
+    public class MessageServerMultiples : MessageServerMultiple
+    {
+    }
+}

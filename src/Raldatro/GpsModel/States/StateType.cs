@@ -1,0 +1,8 @@
+namespace Raldatro.GpsModel.States
+{
+    public enum StateType
+    {
+        unpaid,
+        paySuccess
+    }
+}
