@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="CheTTload.aspx.cs" Inherits="Raldatro.APPAPIServices.PriraLor.mapServer.CheTTload" %>
