@@ -19,6 +19,14 @@ namespace Raldatro.Application.Api
             Register<LoginSystemHandler>("loginSystem");
             Register<LoginOutHandler>("LoginOut");
             Register<UserStatusHandler>("setUserStatus");
+            Register<RegisterHandler>("userRegisters", "RegisterNew", "RegisterUserItracker", "azxuserRegisters", "cyterio_userRegisters", "RegisterNewLx");
+            Register<ActivateHandler>("macActivatings", "macActivatingsItracker", "macActivatingsBridatia");
+            Register<ResetPasswordHandler>("ResetPassword");
+            Register<RetrievePasswordHandler>("retrievePassword");
+            Register<VersionHandler>("getVersion");
+            Register<LastVersionHandler>("getIsLastAppVersion");
+            Register<AppUrlHandler>("getAppUrl");
+            Register<DownVoiceHandler>("DownVoice");
         }
     }
 
