@@ -50,5 +50,22 @@ def answer_commands():
         time.sleep(0.5)
 
 
+def report(macid, lat, lng):
+    users = read("GpsUser")
+    for user in users:
+        if user["macid"] == macid:
+            user.update(lat=float(lat), lng=float(lng), gpsTime=now())
+    write("GpsUser", users)
+
+
+def alarm(macid, kind):
+    alarms = read("UserAlarm")
+    alarms.append({"Id": str(uuid.uuid4()), "macid": macid, "alarmType": kind, "alarmTime": now(), "isRead": False})
+    write("UserAlarm", alarms)
+
+
 if __name__ == "__main__":
-    answer_commands()
+    if len(sys.argv) > 1:
+        {"report": report, "alarm": alarm}[sys.argv[1]](*sys.argv[2:])
+    else:
+        answer_commands()

@@ -6,6 +6,8 @@
   POST /api/CardPackage/    the card package service: keeps each {exeId, skey} it is sent and answers
                             {"skey", "exeId", "count"} with the number of packages that card now has;
                             GET /api/CardPackage/?skey=...  lists the packages kept for that card.
+  GET /violation?plate=...  the traffic-violation service: the records kept for that plate, a JSON list;
+                            POST /violation with a JSON record {"plate", ...} adds one.
 """
 import json
 import threading
@@ -16,6 +18,7 @@ from urllib.parse import parse_qs, urlparse
 lock = threading.Lock()
 paid = set()
 packages = []
+violations = []
 
 
 class Services(BaseHTTPRequestHandler):
@@ -36,6 +39,9 @@ class Services(BaseHTTPRequestHandler):
         if path == "/api/CardPackage/":
             with lock:
                 self.answer(json.dumps([p for p in packages if p.get("skey") == query.get("skey")]))
+        elif path == "/violation":
+            with lock:
+                self.answer(json.dumps([v for v in violations if v.get("plate") == query.get("plate")]))
         else:
             self.answer("{}", status=404)
 
@@ -57,6 +63,9 @@ class Services(BaseHTTPRequestHandler):
                 packages.append(package)
                 count = sum(1 for p in packages if p.get("skey") == package.get("skey"))
                 self.answer(json.dumps({"skey": package.get("skey"), "exeId": package.get("exeId"), "count": count}))
+            elif path == "/violation":
+                violations.append(json.loads(body))
+                self.answer("{}")
             else:
                 self.answer("{}", status=404)
 

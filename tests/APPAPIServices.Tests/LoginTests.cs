@@ -7,9 +7,9 @@ namespace APPAPIServices.Tests
 {
     public class LoginTests
     {
-        public static GpsUserSort Customer(string authority = "CMD_INTIAITIVE", int deepth = 3, int grade = 8)
+        public static GpsUserSort Customer(string authority = "CMD_INTIAITIVE", int deepth = 3, int grade = 8, Guid parent = default(Guid))
         {
-            var sort = new GpsUserSort { Id = Guid.NewGuid(), username = "c" + Site.Unique(), password = "pw1", deptname = "Dept " + Site.Unique(), deepth = deepth, grade = grade, email = Site.Unique() + "@mail.example", authority = authority };
+            var sort = new GpsUserSort { Id = Guid.NewGuid(), ParentId = parent, username = "c" + Site.Unique(), password = "pw1", deptname = "Dept " + Site.Unique(), deepth = deepth, grade = grade, email = Site.Unique() + "@mail.example", authority = authority };
             Site.Seed(sort);
             return sort;
         }

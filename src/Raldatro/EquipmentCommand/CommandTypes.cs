@@ -21,6 +21,10 @@ namespace Raldatro.EquipmentCommand
         OIL_CUT = 3,
         /// <summary>恢复油电</summary>
         OIL_RESUME = 4,
+        /// <summary>GPS 开</summary>
+        GPS_ON = 5,
+        /// <summary>GPS 关</summary>
+        GPS_OFF = 6,
         /// <summary>透传</summary>
         PASSTHROUGH = 39,
         /// <summary>服务状态</summary>

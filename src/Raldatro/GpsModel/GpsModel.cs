@@ -84,4 +84,16 @@ namespace Raldatro.GpsModel
         public string macid { get; set; }
         public string ICCID { get; set; }
     }
+
+    /// <summary>
+    /// 设备报警
+    /// </summary>
+    public class UserAlarm
+    {
+        public Guid Id { get; set; }
+        public string macid { get; set; }
+        public string alarmType { get; set; }
+        public DateTime alarmTime { get; set; }
+        public bool isRead { get; set; }
+    }
 }

@@ -18,7 +18,7 @@ namespace Raldatro.Application.Api
         {
             Register<LoginSystemHandler>("loginSystem");
             Register<LoginOutHandler>("LoginOut");
-            Register<UserStatusHandler>("setUserStatus");
+            Register<UserStatusHandler>("setUserStatus", "gpsOnOffOld");
             Register<RegisterHandler>("userRegisters", "RegisterNew", "RegisterUserItracker", "azxuserRegisters", "cyterio_userRegisters", "RegisterNewLx");
             Register<ActivateHandler>("macActivatings", "macActivatingsItracker", "macActivatingsBridatia");
             Register<ResetPasswordHandler>("ResetPassword");
@@ -27,6 +27,13 @@ namespace Raldatro.Application.Api
             Register<LastVersionHandler>("getIsLastAppVersion");
             Register<AppUrlHandler>("getAppUrl");
             Register<DownVoiceHandler>("DownVoice");
+            Register<CarLocationHandler>("getCarLocationOld");
+            Register<CurCodeHandler>("getCurCodeOld");
+            Register<ServiceProviderHandler>("serviceProvidersOld");
+            Register<CarHardWareHandler>("getCarHardWareOld");
+            Register<AlarmCountHandler>("getalarmcountOld");
+            Register<HelpHandler>("getHelpOld");
+            Register<ViolationHandler>("queryViolationOld");
         }
     }
 
@@ -72,7 +79,7 @@ namespace Raldatro.Application.Api
     }
 
     /// <summary>
-    /// 设防撤防、断油电
+    /// 设防撤防、断油电（status），GPS 开关（state on/off）
     /// </summary>
     public class UserStatusHandler : HandleResponseBase
     {
@@ -81,7 +88,9 @@ namespace Raldatro.Application.Api
             { "DEFENSE", CommandTypeEnum.DEFENSE },
             { "UNDEFENSE", CommandTypeEnum.UNDEFENSE },
             { "OIL_CUT", CommandTypeEnum.OIL_CUT },
-            { "OIL_RESUME", CommandTypeEnum.OIL_RESUME }
+            { "OIL_RESUME", CommandTypeEnum.OIL_RESUME },
+            { "on", CommandTypeEnum.GPS_ON },
+            { "off", CommandTypeEnum.GPS_OFF }
         };
 
         public override object Output()
@@ -90,7 +99,7 @@ namespace Raldatro.Application.Api
             if (session == null) return Factory.Fail("未登录或登录已失效", 401).ToJson();
             if (!session.Role.IsAuthority(OperationAuthorityType.CMD_INTIAITIVE)) return Factory.Fail(CmmmandSendResultType.PERMISSION_DENIED.ToString()).ToJson();
             CommandTypeEnum type;
-            if (!States.TryGetValue(Param("status") ?? "", out type)) return Factory.Fail(CmmmandSendResultType.SEND_FAIL.ToString()).ToJson();
+            if (!States.TryGetValue(Param("status") ?? Param("state") ?? "", out type)) return Factory.Fail(CmmmandSendResultType.SEND_FAIL.ToString()).ToJson();
             var result = new CommandSend().SendData(Param("macid"), DateTime.UtcNow, type, "");
             if (result.IsError) return Factory.Fail(result.CmmmandSendResult.ToString()).ToJson();
             return Factory.Success("", new { cmdid = result.CommandId }).ToJson();
