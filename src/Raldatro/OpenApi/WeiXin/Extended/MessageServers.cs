@@ -26,18 +26,16 @@ namespace Raldatro.OpenApi.WeiXin.Extended
 
     public class MessageServers
     {
-        private readonly string appid, mchId, key;
+        private readonly PlaceAnOrder placeAnOrder;
 
         public MessageServers(string appid, string mchId, string key)
         {
-            this.appid = appid;
-            this.mchId = mchId;
-            this.key = key;
+            placeAnOrder = new PlaceAnOrder(appid, mchId, key);
         }
 
         public PlaceAnOrder GetPlaceAnOrder()
         {
-            return new PlaceAnOrder(appid, mchId, key);
+            return placeAnOrder;
         }
     }
 
