@@ -54,7 +54,7 @@ namespace Raldatro.Application.Api
         public override object Output()
         {
             var session = Session;
-            if (session == null) return Factory.Fail("未登录或登录已失效", 401).ToJson();
+            if (session == null) return NoSession();
             var macid = Param("macid");
             var factory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
             if (!factory.Create<GpsEquipment>().Query().Any(o => o.macid == macid)) return Factory.Fail("设备不存在").ToJson();
@@ -86,7 +86,7 @@ namespace Raldatro.Application.Api
         public override object Output()
         {
             var session = Session;
-            if (session == null) return Factory.Fail("未登录或登录已失效", 401).ToJson();
+            if (session == null) return NoSession();
             var factory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
             if (session.LoginType == LoginTypeEnum.GpsUser)
             {

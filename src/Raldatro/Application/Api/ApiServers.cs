@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Raldatro.Application.Api.FormatOutput;
 using Raldatro.Application.Api.FormatOutput.Data;
 using Raldatro.Authe;
+using Raldatro.LocationService.Infrastructure;
 
 namespace Raldatro.Application.Api
 {
@@ -75,6 +76,14 @@ namespace Raldatro.Application.Api
         protected LogingSession Session
         {
             get { return TokenManags.Get(Param("mds")); }
+        }
+
+        /// <summary>
+        /// 没有会话时的应答
+        /// </summary>
+        protected string NoSession()
+        {
+            return Factory.Fail("未登录或登录已失效", 401).ToJson();
         }
 
         public abstract object Output();

@@ -96,7 +96,7 @@ namespace Raldatro.Application.Api
         public override object Output()
         {
             var session = Session;
-            if (session == null) return Factory.Fail("未登录或登录已失效", 401).ToJson();
+            if (session == null) return NoSession();
             if (!session.Role.IsAuthority(OperationAuthorityType.CMD_INTIAITIVE)) return Factory.Fail(CmmmandSendResultType.PERMISSION_DENIED.ToString()).ToJson();
             CommandTypeEnum type;
             if (!States.TryGetValue(Param("status") ?? Param("state") ?? "", out type)) return Factory.Fail(CmmmandSendResultType.SEND_FAIL.ToString()).ToJson();

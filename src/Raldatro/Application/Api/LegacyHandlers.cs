@@ -17,7 +17,7 @@ namespace Raldatro.Application.Api
     {
         public override object Output()
         {
-            if (Session == null) return Factory.Fail("未登录或登录已失效", 401).ToJson();
+            if (Session == null) return NoSession();
             var device = new GpsUserBll().LoadByMacid(Param("macid"));
             if (device == null) return Factory.Fail("设备不存在").ToJson();
             return Factory.Success("", Output(device)).ToJson();
