@@ -26,8 +26,10 @@ namespace APPAPIServices.Tests
         [Fact]
         public void Download_addresses_redirect()
         {
-            Assert.Equal("http://127.0.0.1:8080/app/downloadios.txt", Site.Send("/APPAPIServices/utils/ajax.ashx?act=getVersion&type=ios").Headers.Location.ToString());
+            var ios = Site.Send("/APPAPIServices/utils/ajax.ashx?act=getVersion&type=ios").Headers.Location;
+            Assert.Equal("http://127.0.0.1:8080/app/downloadios.txt", ios.ToString());
             Assert.Equal("http://127.0.0.1:8080/app/download.txt", Site.Send("/APPAPIServices/utils/ajax.ashx?act=getVersion&type=android").Headers.Location.ToString());
+            Assert.Equal("2.1.0", Site.Text(ios.AbsolutePath).Trim());
 
             // DownVoice goes to FdfsUrl once Web.config sets it (the site restarts on the change)
             var config = Path.Combine(Site.Root, "src", "Web.config");
