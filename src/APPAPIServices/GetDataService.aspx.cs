@@ -102,7 +102,8 @@ namespace Raldatro.APPAPIServices
 
         protected void Responses(StringBuilder json)
         {
-            var callback = HttpContext.Current.Request["callback"];
+            var callback = HttpContext.Current.Request["callback"].ValidateCallback();
+            Response.ContentType = callback == null ? "application/json" : "application/javascript";
             if (!String.IsNullOrEmpty(callback))
                 Response.Write(String.Format("{0}({1})", callback, json));
             else
@@ -111,7 +112,8 @@ namespace Raldatro.APPAPIServices
 
         protected void Responses(string json)
         {
-            var callback = HttpContext.Current.Request["callback"];
+            var callback = HttpContext.Current.Request["callback"].ValidateCallback();
+            Response.ContentType = callback == null ? "application/json" : "application/javascript";
             if (!String.IsNullOrEmpty(callback))
                 Response.Write(String.Format("{0}({1})", callback, json));
             else

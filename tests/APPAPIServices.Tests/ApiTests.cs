@@ -13,7 +13,7 @@ namespace APPAPIServices.Tests
         public void Unknown_method_answers_and_mails_the_admin()
         {
             var method = "m" + Site.Unique();
-            Assert.Equal("不支持接口[" + method + "]", (string)Site.Json("/APPAPIServices/GetDataService.aspx?method=" + method)["msg"]);
+            Assert.Equal("不支持接口[" + method + "x]", (string)Site.Json("/APPAPIServices/GetDataService.aspx?method=" + method + "-;-x")["msg"]);
             Assert.Equal("不支持接口【" + method + "】", (string)Site.Json("/APPAPIServices/GpsServiceApi/APPAPIServices/DataService.aspx?method=" + method)["error"]);
             Assert.Equal("不支持接口【" + method + "】", (string)Site.Json("/APPAPIServices/utils/APPCommandService.aspx?method=" + method)["msg"]);
             Assert.Equal("不支持接口【" + method + "x】", (string)Site.Json("/APPAPIServices/utils/ajax.ashx?act=" + method + "x")["msg"]);

@@ -26,7 +26,7 @@ namespace APPAPIServices.Tests
         {
             var owner = Customer();
             var device = Device(owner);
-            var form = new Dictionary<string, string> { { "LoginName", owner.username }, { "LoginPassword", "pw1" }, { "LoginType", "ENTERPRISE" } };
+            var form = new Dictionary<string, string> { { "LoginName", owner.username }, { "LoginPassword", "pw1" }, { "LoginType", "ENTERPRISE" }, { "callback", "a b" } };
             var addresses = new[]
             {
                 "/APPAPIServices/GetDataService.aspx?method=loginSystem",

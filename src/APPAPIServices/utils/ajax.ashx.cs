@@ -207,7 +207,8 @@ namespace Raldatro.APPAPIServices.utils
         }
         protected void Responses(StringBuilder json)
         {
-            string callback = Request["callback"];
+            string callback = Request["callback"].ValidateCallback();
+            Response.ContentType = callback == null ? "application/json" : "application/javascript";
 
             if (!string.IsNullOrEmpty(callback))
             {
@@ -220,7 +221,8 @@ namespace Raldatro.APPAPIServices.utils
         }
         protected void Responses(string json)
         {
-            string callback = Request["callback"];
+            string callback = Request["callback"].ValidateCallback();
+            Response.ContentType = callback == null ? "application/json" : "application/javascript";
 
             if (!string.IsNullOrEmpty(callback))
             {

@@ -304,7 +304,8 @@ namespace APPAPIServices
         /// <param name="json"></param>
         protected void Responses(string json)
         {
-            string callback = HttpContext.Current.Request["callback"];
+            string callback = HttpContext.Current.Request["callback"].ValidateCallback();
+            HttpContext.Current.Response.ContentType = callback == null ? "application/json" : "application/javascript";
             if (!string.IsNullOrEmpty(callback))
             {
                 HttpContext.Current.Response.Write(callback + "(" + json + ")");

@@ -58,7 +58,7 @@ namespace Raldatro.Authe
 
         protected void Responses(string json)
         {
-            var callback = Request["callback"];
+            var callback = Request["callback"].ValidateCallback();
             if (!string.IsNullOrEmpty(callback))
                 Response.Write(string.Format("{0}({1})", callback, json));
             else

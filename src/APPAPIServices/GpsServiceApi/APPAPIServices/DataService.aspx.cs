@@ -40,7 +40,7 @@ namespace Raldatro.APPAPIServices
         {
             context.Response.ContentType = "application/json";
             string methodName = context.Request.QueryString["method"];
-            string callback = context.Request.QueryString["callback"];
+            string callback = context.Request.QueryString["callback"].ValidateCallback();
 
             IHandleResponse handlResult;
 
