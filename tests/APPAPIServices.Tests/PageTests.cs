@@ -34,11 +34,12 @@ namespace APPAPIServices.Tests
             Assert.Contains(device.fullName + "  " + device.macid, page);
             Assert.Contains(Lines59And68, page);
             Assert.Contains(Line39, page);
-            Assert.Contains("showForm(68);</script>", page);
+            Assert.Contains("showForm(\"68\");</script>", page);
 
             var individual = LoginTests.Customer();
-            page = Site.Text("/CmdCfg/Cmds/cmd.aspx?userid=" + device.Id + "&username=Car&mds=" + Site.Login(individual.username, "pw1"));
+            page = Site.Text("/CmdCfg/Cmds/cmd.aspx?cmd_id=39&userid=" + device.Id + "&username=Car&mds=" + Site.Login(individual.username, "pw1"));
             Assert.Contains("data-userid=\"" + device.Id + "\"", page);
+            Assert.Contains("showForm(\"39\");", page);
             Assert.DoesNotContain(Lines59And68, page);
             Assert.DoesNotContain(Line39, page);
 
@@ -51,8 +52,9 @@ namespace APPAPIServices.Tests
         public void Instruction_groups_by_account()
         {
             var provider = LoginTests.Customer(deepth: 1, grade: 1);
-            var page = Site.Text("/CmdCfg/Cmds/instructionGroup.aspx?mds=" + Site.Login(provider.username, "pw1"));
+            var page = Site.Text("/CmdCfg/Cmds/instructionGroup.aspx?cmd_id=59&mds=" + Site.Login(provider.username, "pw1"));
             Assert.Contains("id=\"management\"", page);
+            Assert.Contains("showForm(\"59\");", page);
             Assert.DoesNotContain("id=\"userGroup\"", page);
             page = Site.Text("/CmdCfg/Cmds/instructionGroup.aspx?mds=" + Site.Login(LoginTests.Customer().username, "pw1"));
             Assert.DoesNotContain("id=\"management\"", page);

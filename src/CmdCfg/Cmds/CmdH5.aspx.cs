@@ -113,7 +113,7 @@ namespace Raldatro.APPAPIServices.CmdCfg.Cmds
                 cmdStr = "";
                 loginName = g.fullName;
             }
-            if (!string.IsNullOrEmpty(Requests("cmd_id"))) { cmd_Id_Script = string.Format("showForm({0});", Requests("cmd_id")); }
+            if (!string.IsNullOrEmpty(Requests("cmd_id"))) { cmd_Id_Script = string.Format("showForm({0});", HttpUtility.JavaScriptStringEncode(Requests("cmd_id"), true)); }
         }
         protected string cmdStr = "";
         protected string cmdSetStr = "";

@@ -56,7 +56,7 @@ namespace Raldatro.APPAPIServices.CmdCfg.Cmds
             }
             if (!string.IsNullOrEmpty(Request["cmd_id"]))
             {
-                cmd_Id_Script = "showForm(" + Request["cmd_id"] + ");";
+                cmd_Id_Script = "showForm(" + HttpUtility.JavaScriptStringEncode(Request["cmd_id"], true) + ");";
             }
         }
         protected string imgUrl = "";

@@ -33,7 +33,7 @@ namespace Raldatro.APPAPIServices.CmdCfg.Cmds
                 loginName = "";
                 UserLayer = "True";
             }
-            if (!string.IsNullOrEmpty(Request["cmd_id"])) { cmd_Id_Script = "showForm(" + Request["cmd_id"] + ");"; }
+            if (!string.IsNullOrEmpty(Request["cmd_id"])) { cmd_Id_Script = "showForm(" + HttpUtility.JavaScriptStringEncode(Request["cmd_id"], true) + ");"; }
         }
     }
 }
