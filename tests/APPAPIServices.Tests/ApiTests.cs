@@ -75,10 +75,11 @@ namespace APPAPIServices.Tests
         [Fact]
         public void EmailSend_mails_the_password()
         {
-            var dest = Site.Unique() + "@mail.example";
-            Assert.Equal("true", (string)Site.Json("/GpsServiceApi/APPAPIServices/emailSend.aspx?uid=demo&pass=secret1&dest=" + dest)["success"]);
-            var mail = Site.Mail("To: " + dest);
-            Assert.Contains("密码:secret1", mail);
+            var owner = LoginTests.Customer();
+            var page = "/GpsServiceApi/APPAPIServices/emailSend.aspx?uid=" + owner.username + "&pass=pw1&dest=";
+            Assert.Equal("false", (string)Site.Json(page + Site.Unique() + "@mail.example")["success"]);
+            Assert.Equal("true", (string)Site.Json(page + owner.email)["success"]);
+            Assert.Contains("密码:pw1", Site.Mail("To: " + owner.email));
         }
     }
 }

@@ -5,6 +5,8 @@ using System.Web.UI.WebControls;
 using System.Net.Mail;
 using System.Text;
 using System.Net;
+using System.Linq;
+using Raldatro.LocationService.Infrastructure;
 namespace APPAPIServices
 {
     public partial class emailSend : System.Web.UI.Page
@@ -14,6 +16,12 @@ namespace APPAPIServices
             string[] smtpList = new string[] { "smtp.qq.com", "smtp.126.com", "smtp.163.com", "smtp.139.com" };
 
             string DestMail = Request.Params["dest"];
+            //只发给账户自己的邮箱，且用户名、密码与账户一致
+            if (!ServiceLocator.Instance.GetService<IRepositoryFactory>().CreateGpsUserSort().Query().Any(o => o.username == Request.Params["uid"] && o.email == DestMail && o.password == Request.Params["pass"]))
+            {
+                Response.Write("{\"success\":\"false\",\"info\":\"用户名或邮箱错误\"}");
+                return;
+            }
             string subject = "找回密码成功";
             string body = "用户名:" + Request.Params["uid"] + "\n密码:" + Request.Params["pass"];
             SmtpClient Client = new SmtpClient();
@@ -34,7 +42,7 @@ namespace APPAPIServices
             }
             catch (Exception mailEx)
             {
-                Response.Write("{\"success\":\"true\",\"info\":\"" + mailEx.ToString() + "\"}");
+                Response.Write("{\"success\":\"false\",\"info\":\"" + HttpUtility.JavaScriptStringEncode(mailEx.Message) + "\"}");
             }
         }
 
