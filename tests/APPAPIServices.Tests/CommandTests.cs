@@ -49,13 +49,15 @@ namespace APPAPIServices.Tests
             var owner = LoginTests.Customer();
             var device = Device(owner);
             var mds = Site.Login(owner.username, "pw1");
-            Assert.Equal("PWD_ERROR", (string)Send(mds, "macid=" + device.macid + "&cmd=39&pwd=pw2&cmdPwd=8888")["error"]);
+            Assert.Equal("PWD_ERROR", (string)Send(mds, "macid=" + device.macid + "&cmd=39&pwd=pw2&cmdPwd=8888&callback=a%20b")["error"]);
             Assert.Equal("PWD_ERROR", (string)Send(mds, "macid=" + device.macid + "&cmd=39&pwd=pw1&cmdPwd=8889")["error"]);
             Assert.Equal("SEND_FAIL", (string)Send(mds, "macid=" + device.macid + "&cmd=nope&pwd=pw1&cmdPwd=8888")["error"]);
             Assert.Equal("SEND_FAIL", (string)Send(mds, "macid=unknown" + Site.Unique() + "&cmd=39&pwd=pw1")["error"]);
 
             var reader = LoginTests.Customer(authority: "");
             Assert.Equal("PERMISSION_DENIED", (string)Send(Site.Login(reader.username, "pw1"), "macid=" + device.macid + "&cmd=39&pwd=pw1&cmdPwd=8888")["error"]);
+            var other = Site.Login(LoginTests.Customer().username, "pw1");
+            Assert.Equal("PERMISSION_DENIED", (string)Send(other, "macid=" + device.macid + "&cmd=39&pwd=pw1&cmdPwd=8888")["error"]);
 
             var experience = LoginTests.Customer();
             experience.username = "experience";
@@ -71,9 +73,12 @@ namespace APPAPIServices.Tests
             var owner = LoginTests.Customer();
             var device = Device(owner, cmdPwd: null);
             var mds = Site.Login(owner.username, "pw1");
-            Assert.Equal("true", (string)Send(mds, "SendType=BATCH&cmd=59&mac_ids=" + device.macid + ",unknown")["success"]);
-            Assert.Equal("SEND_FAIL", (string)Send(mds, "SendType=BATCH&cmd=59&mac_ids=unknown")["error"]);
-            Assert.Equal("SEND_FAIL", (string)Send(mds, "SendType=BATCH&cmd=nope&mac_ids=" + device.macid)["error"]);
+            Assert.Equal("true", (string)Send(mds, "SendType=BATCH&pwd=pw1&cmd=59&mac_ids=" + device.macid + ",unknown")["success"]);
+            Assert.Equal("SEND_FAIL", (string)Send(mds, "SendType=BATCH&pwd=pw1&cmd=59&mac_ids=unknown")["error"]);
+            Assert.Equal("SEND_FAIL", (string)Send(mds, "SendType=BATCH&pwd=pw1&cmd=nope&mac_ids=" + device.macid)["error"]);
+            Assert.Equal("PWD_ERROR", (string)Send(mds, "SendType=BATCH&cmd=59&mac_ids=" + device.macid)["error"]);
+            Assert.Equal("SEND_FAIL", (string)Send(mds, "SendType=BATCH&pwd=pw1&cmd=59&mac_ids=" + Device(owner).macid)["error"]);
+            Assert.Equal("SEND_FAIL", (string)Send(Site.Login(LoginTests.Customer().username, "pw1"), "SendType=BATCH&pwd=pw1&cmd=59&mac_ids=" + device.macid)["error"]);
         }
 
         [Fact]
@@ -102,6 +107,7 @@ namespace APPAPIServices.Tests
             var reader = LoginTests.Customer(authority: "");
             Assert.Equal("PERMISSION_DENIED", (string)Site.Json("/GpsServiceApi/APPAPIServices/GetDateServices.asmx/setUserStatus?status=DEFENSE&macid=" + device.macid + "&mds=" + Site.Login(reader.username, "pw1"))["msg"]);
             Assert.Equal(401, (int)Site.Json("/GpsServiceApi/APPAPIServices/GetDateServices.asmx/setUserStatus?status=DEFENSE&macid=" + device.macid)["code"]);
+            Assert.Equal("PERMISSION_DENIED", (string)Site.Json("/GpsServiceApi/APPAPIServices/GetDateServices.asmx/setUserStatus?status=DEFENSE&macid=" + device.macid + "&mds=" + Site.Login(LoginTests.Customer().username, "pw1"))["msg"]);
         }
     }
 }

@@ -56,6 +56,15 @@ namespace Raldatro.APPAPIServices
 
         public void BatchCommand()
         {
+            #region 用户是不是试用账户
+            var authentication = new BusinessVerification();
+            if (authentication.IsExperienceAccount(LogingSession) == VerificationEnum.Experience)
+            {
+                Responses(new ResponseData().Fail(lang("ExperienceAccountWarn"), 401).ToJson());
+                return;
+            }
+            #endregion
+
             List<string> devices = Request["mac_ids"].Split(',').ToList();
 
             var immediate = string.IsNullOrEmpty(Request["Immediate"]) ? "" : Request["Immediate"];//立即发送标识
@@ -65,6 +74,15 @@ namespace Raldatro.APPAPIServices
             CommandTypeEnum cmdType = default(CommandTypeEnum);
 
             send.IsCommandType(Request["cmd"], ref cmdType);
+
+            if (!send.AuthPassWord(LogingSession.id, Request["pwd"], cmdType, LogingSession.LoginType))
+            {
+                //密码不正确
+                Responses(new { success = "false", error = "PWD_ERROR" }.ToJson());
+                return;
+            }
+            //别的账户的设备与命令密码不对的设备不发
+            devices.RemoveAll(macid => authentication.IsOtherAccountDevice(LogingSession, macid) || !send.AotuCmdPassWord(macid, cmdType, Request["cmdPwd"]));
 
             if (cmdType == CommandTypeEnum.EMPTY)
             {
@@ -118,6 +136,13 @@ namespace Raldatro.APPAPIServices
                 var gpsUser = gpsUserRepostiroy.Load(new Guid(userid));
 
                 macid = gpsUser.macid;
+            }
+
+            if (authentication.IsOtherAccountDevice(LogingSession, macid))
+            {
+                //别的账户的设备
+                Responses(new { success = "false", error = CmmmandSendResultType.PERMISSION_DENIED.ToString(), cmdid = "" }.ToJson());
+                return;
             }
 
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Raldatro.Authe;
 using Raldatro.EquipmentCommand;
 using Raldatro.GpsBasicsBll;
+using Raldatro.GpsBasicsBll.Authe;
 using Raldatro.GpsBasicsBll.Command;
 using Raldatro.LocationService.Dtos.LoginDtos;
 using Raldatro.LocationService.Infrastructure;
@@ -98,6 +99,7 @@ namespace Raldatro.Application.Api
             var session = Session;
             if (session == null) return NoSession();
             if (!session.Role.IsAuthority(OperationAuthorityType.CMD_INTIAITIVE)) return Factory.Fail(CmmmandSendResultType.PERMISSION_DENIED.ToString()).ToJson();
+            if (new BusinessVerification().IsOtherAccountDevice(session, Param("macid"))) return Factory.Fail(CmmmandSendResultType.PERMISSION_DENIED.ToString()).ToJson();
             CommandTypeEnum type;
             if (!States.TryGetValue(Param("status") ?? Param("state") ?? "", out type)) return Factory.Fail(CmmmandSendResultType.SEND_FAIL.ToString()).ToJson();
             var result = new CommandSend().SendData(Param("macid"), DateTime.UtcNow, type, "");
