@@ -59,6 +59,8 @@ namespace Raldatro.APPAPIServices.PriraLor
                         objectid = gpsUserBll.Id.ToString();
                         custname = gpsUserBll.fullName;
                     }
+                    if (gpsUserSoft == null)
+                        return;
 
                     //客户登录
                     LoginResultDto result = new LoginManage().loginService(new LogingParam()

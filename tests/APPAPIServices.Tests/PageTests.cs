@@ -79,7 +79,9 @@ namespace APPAPIServices.Tests
             var device = LoginTests.Device(owner);
             var live = new WechatLocationShare { Id = Guid.NewGuid(), Macid = device.macid, AddTime = DateTime.UtcNow.AddHours(-1), Duration = 2 };
             var expired = new WechatLocationShare { Id = Guid.NewGuid(), Macid = device.macid, AddTime = DateTime.UtcNow.AddHours(-3), Duration = 2 };
-            Site.Seed(live, expired);
+            var orphan = LoginTests.Device(new GpsUserSort { Id = Guid.NewGuid() });
+            var noAccount = new WechatLocationShare { Id = Guid.NewGuid(), Macid = orphan.macid, AddTime = DateTime.UtcNow, Duration = 2 };
+            Site.Seed(live, expired, noAccount);
             var page = Site.Text("/PriraLor/CheTTgetPosition.aspx?id=" + live.Id);
             Assert.Contains("<p id=\"custname\">" + device.fullName + "</p>", page);
             Assert.Contains("<p id=\"macid\">" + device.macid + "</p>", page);
@@ -88,6 +90,7 @@ namespace APPAPIServices.Tests
             Assert.Contains("<p id=\"loginName\">" + owner.deptname, Site.Text("/CmdCfg/Cmds/cmd.aspx?mds=" + mds));
 
             Assert.Contains("<p id=\"macid\"></p>", Site.Text("/PriraLor/CheTTgetPosition.aspx?id=" + expired.Id));
+            Assert.Contains("<p id=\"custname\">" + orphan.fullName + "</p>", Site.Text("/PriraLor/CheTTgetPosition.aspx?id=" + noAccount.Id));
         }
 
         [Fact]
