@@ -22,7 +22,7 @@ namespace APPAPIServices.Tests
         [Fact]
         public void Register_gives_the_device_a_new_account()
         {
-            var parent = LoginTests.Customer(deepth: 2);
+            var parent = LoginTests.Customer(deepth: 2, grade: 1);
             var device = LoginTests.Device(parent);
             var name = "r" + Site.Unique();
             Assert.Equal("ok", Call("userRegisters", "LoginName", name, "LoginPassword", "p1", "macid", device.macid, "email", "e@mail.example", "phone", "1"));
@@ -38,6 +38,7 @@ namespace APPAPIServices.Tests
             var taken = LoginTests.Customer().username;
             Assert.Equal("用户名已存在0", Call("RegisterNew", "LoginName", taken, "LoginPassword", "p1", "macid", device.macid, "email", "e", "phone", "1"));
             Assert.Equal("缺少参数phone0", Call("RegisterNewLx", "LoginName", "r" + Site.Unique(), "LoginPassword", "p1", "macid", device.macid, "email", "e"));
+            Assert.Equal("设备已有客户0", Call("RegisterNew", "LoginName", "r" + Site.Unique(), "LoginPassword", "p1", "macid", device.macid, "email", "e", "phone", "1"));
             Assert.Equal("设备不存在0", Call("azxuserRegisters", "LoginName", "r" + Site.Unique(), "LoginPassword", "p1", "macid", "unknown", "email", "e", "phone", "1"));
         }
 

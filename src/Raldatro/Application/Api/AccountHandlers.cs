@@ -27,6 +27,7 @@ namespace Raldatro.Application.Api
             var device = new GpsUserBll().LoadByMacid(Param("macid"));
             if (device == null) return Factory.Fail("设备不存在").ToJson();
             var parent = sorts.Load(device.SortID);
+            if (parent != null && parent.grade == 8) return Factory.Fail("设备已有客户").ToJson();
             var account = new GpsUserSort
             {
                 ParentId = device.SortID,
