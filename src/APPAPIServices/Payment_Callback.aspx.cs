@@ -1,6 +1,7 @@
 using Raldatro.Framework.Infrastructure;
 using Raldatro.Framework.Log;
 using Raldatro.GpsBasicsBll.UserInfo;
+using Raldatro.GpsBasicsBll.WeiXin;
 using Raldatro.GpsModel;
 using Raldatro.GpsModel.VerifyMessage;
 using Raldatro.GpsModel.WeiXin;
@@ -40,11 +41,15 @@ namespace Raldatro.APPAPIServices
                 StreamReader sr = new StreamReader(s, Encoding.UTF8);
                 string postStr = sr.ReadToEnd();
                 OrderQueryReturn orderQueryReturn = XmlSerializer.Deserialize<OrderQueryReturn>(postStr);
+                //向微信查询订单，付款成功才延期
+                NotifyResult notifyResult = new NotifyResult { return_code = "FALL", return_msg = "失败" };
+                if (orderQueryReturn.return_code == "SUCCESS" && orderQueryReturn.result_code == "SUCCESS")
+                    notifyResult = new MessageServerMultiples().Get(orderQueryReturn.appid).GetPlaceAnOrder().GetUnifiedorderInfo(orderQueryReturn);
                 var repStaticFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
                 var repPlaceOrder = repStaticFactory.CreateDelayPlaceOrder();//PlaceOrder
                 DelayPlaceOrder PaymentsInfo = repPlaceOrder.Load(orderQueryReturn.out_trade_no);
-                //判断类型
-                if (PaymentsInfo.CommodityType.ToString() == "MacId")
+                //判断类型；已付款的订单不再延期
+                if (notifyResult.return_code == "SUCCESS" && PaymentsInfo.StateType != StateType.paySuccess && PaymentsInfo.CommodityType.ToString() == "MacId")
                 {
                     var repPaymentsPackage = repStaticFactory.CreatePaymentManage();
                     PaymentManage paymentsPackage = repPaymentsPackage.Load(Guid.Parse(PaymentsInfo.ProductId));//支付套餐
@@ -71,6 +76,7 @@ namespace Raldatro.APPAPIServices
                     #endregion
                     repStaticFactory.GetUnitOfWork().Commit();
                 }
+                XmlSerializer.Serialize(notifyResult).Save(Response.OutputStream);
             }
             catch (Exception ex)
             {

@@ -14,9 +14,9 @@ namespace APPAPIServices.Tests
             return sort;
         }
 
-        public static GpsUser Device(GpsUserSort owner, string authority = "CMD_INTIAITIVE")
+        public static GpsUser Device(GpsUserSort owner, string authority = "CMD_INTIAITIVE", int months = 1)
         {
-            var user = new GpsUser { Id = Guid.NewGuid(), macid = Site.Unique(), fullName = "Car " + Site.Unique(), platenumber = "P" + Site.Unique(), password = "654321", SortID = owner.Id, authority = authority, out_time = DateTime.UtcNow.AddMonths(1), blockdate = DateTime.UtcNow.AddMonths(1) };
+            var user = new GpsUser { Id = Guid.NewGuid(), macid = Site.Unique(), fullName = "Car " + Site.Unique(), platenumber = "P" + Site.Unique(), password = "654321", SortID = owner.Id, authority = authority, out_time = DateTime.UtcNow.AddMonths(months), blockdate = DateTime.UtcNow.AddMonths(months) };
             Site.Seed(user);
             return user;
         }

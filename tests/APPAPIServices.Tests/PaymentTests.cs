@@ -12,9 +12,9 @@ namespace APPAPIServices.Tests
 {
     public class PaymentTests
     {
-        private static GpsUser Device()
+        private static GpsUser Device(int months = 1)
         {
-            var device = LoginTests.Device(LoginTests.Customer());
+            var device = LoginTests.Device(LoginTests.Customer(), months: months);
             Site.Seed(new GpsUserServerConfig { Id = Guid.NewGuid(), macid = device.macid, ICCID = "ICCID" + device.macid });
             return device;
         }
@@ -23,8 +23,13 @@ namespace APPAPIServices.Tests
         {
             var order = new PaymentsInfo { Id = "O" + Site.Unique(), AppName = "gpsapp", Attach = attach ?? device.macid, TotalFee = fee, UserId = device.Id, ProductId = productId, AddTime = DateTime.UtcNow };
             Site.Seed(order);
-            if (paid) new HttpClient().PostAsync("http://127.0.0.1:8081/paid?out_trade_no=" + order.Id, null).Wait();
+            if (paid) Paid(order.Id);
             return order;
+        }
+
+        private static void Paid(string order)
+        {
+            new HttpClient().PostAsync("http://127.0.0.1:8081/paid?out_trade_no=" + order, null).Wait();
         }
 
         private static string Notify(string page, string order, int fee, string transaction = null, string returnCode = "SUCCESS")
@@ -49,12 +54,16 @@ namespace APPAPIServices.Tests
             Site.Seed(manage);
             Site.Seed(order);
             Notify("/APPAPIServices/Payment_Callback.aspx", order.Id, 900);
+            Assert.Equal(device.out_time, Reload(device).out_time);
+            Paid(order.Id);
+            Notify("/APPAPIServices/Payment_Callback.aspx", order.Id, 900);
+            Assert.Contains("SUCCESS", Notify("/APPAPIServices/Payment_Callback.aspx", order.Id, 900));
 
             var extended = Reload(device);
             Assert.Equal(device.out_time.AddMonths(3), extended.out_time);
             Assert.Equal(3, extended.monthly);
             Assert.Equal(StateType.paySuccess, Site.Rows<DelayPlaceOrder>().Single(o => o.Id == order.Id).StateType);
-            Assert.Contains(Site.Rows<PaymentsBill>(), b => b.Attach == "imei:" + device.macid + ",ICCID:ICCID" + device.macid && b.TotalFee == 900);
+            Assert.Single(Site.Rows<PaymentsBill>(), b => b.Attach == "imei:" + device.macid + ",ICCID:ICCID" + device.macid && b.TotalFee == 900);
         }
 
         [Fact]
@@ -77,17 +86,24 @@ namespace APPAPIServices.Tests
         [Fact]
         public void WeiXin_notify_rules()
         {
-            var device = Device();
+            var device = Device(-12);
             var unpriced = Order(device, 1234, paid: false);
-            Assert.Contains("<return_msg><![CDATA[NOTPAY]]>", Notify("/APPAPIServices/WeiXin/notity_url.aspx", unpriced.Id, 1234));
-            Assert.Equal(device.out_time.AddMonths(12), Reload(device).out_time);
+            var transaction = Site.Unique();
+            Assert.Contains("<return_msg><![CDATA[NOTPAY]]>", Notify("/APPAPIServices/WeiXin/notity_url.aspx", unpriced.Id, 1234, transaction));
+            Assert.Equal(device.out_time, Reload(device).out_time);
+            Paid(unpriced.Id);
+            Notify("/APPAPIServices/WeiXin/notity_url.aspx", unpriced.Id, 1234, transaction);
+            var renewed = Reload(device).out_time;
+            Assert.InRange(renewed, DateTime.UtcNow.AddMonths(12).AddMinutes(-1), DateTime.UtcNow.AddMonths(12));
 
             var coins = Order(device, 300, attach: "alarmNotify");
             Notify("/APPAPIServices/WeiXin/notity_url.aspx", coins.Id, 300);
             Assert.Equal(300, Reload(device).coin);
-            Assert.Equal(device.out_time.AddMonths(12), Reload(device).out_time);
+            Assert.Equal(renewed, Reload(device).out_time);
 
-            Assert.Contains("FALL", Notify("/APPAPIServices/WeiXin/Notify_Url.aspx", "unknown" + Site.Unique(), 300));
+            var unknown = "unknown" + Site.Unique();
+            Paid(unknown);
+            Assert.Contains("FALL", Notify("/APPAPIServices/WeiXin/Notify_Url.aspx", unknown, 300));
             var failed = Order(device, 5000);
             Assert.Contains("FALL", Notify("/APPAPIServices/WeiXin/Notify_Url.aspx", failed.Id, 5000, returnCode: "FAIL"));
             Assert.Contains(Site.Rows<PaymentsInfo>(), o => o.Id == failed.Id);
@@ -99,8 +115,10 @@ namespace APPAPIServices.Tests
             var device = Device();
             var card = "card" + Site.Unique();
             var order = Order(device, 700, productId: card + ",pkg1");
+            var unpaid = Order(device, 700, productId: card + ",pkg2", paid: false);
             Notify("/APPAPIServices/WeiXin/Notify_Url_Normal.aspx", order.Id, 701);
-            Assert.Contains(Site.Rows<PaymentsInfo>(), o => o.Id == order.Id);
+            Notify("/APPAPIServices/WeiXin/Notify_Url_Normal.aspx", unpaid.Id, 700);
+            Assert.Equal(2, Site.Rows<PaymentsInfo>().Count(o => o.Id == order.Id || o.Id == unpaid.Id));
 
             Notify("/APPAPIServices/WeiXin/Notify_Url_Normal.aspx", order.Id, 700);
             Assert.DoesNotContain(Site.Rows<PaymentsInfo>(), o => o.Id == order.Id);
@@ -114,6 +132,7 @@ namespace APPAPIServices.Tests
             var device = Device();
             var order = Order(device, 250);
             Notify("/GpsServiceApi/APPAPIServices/CLBNotify_Url.aspx", order.Id, 251);
+            Notify("/GpsServiceApi/APPAPIServices/CLBNotify_Url.aspx", Order(device, 250, paid: false).Id, 250);
             Assert.Equal(0, Reload(device).coin);
             Notify("/GpsServiceApi/APPAPIServices/CLBNotify_Url.aspx", order.Id, 250);
             Assert.Equal(250, Reload(device).coin);

@@ -34,7 +34,7 @@ namespace Raldatro.APPAPIServices
                 {
                     var wxService = new MessageServerMultiples().Get(orderResult.appid);
                     fallResult = wxService.GetPlaceAnOrder().GetUnifiedorderInfo(orderResult);
-                    if (orderResult.return_code == "SUCCESS" && orderResult.result_code == "SUCCESS")
+                    if (fallResult.return_code == "SUCCESS")
                     {
                         var reFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
                         var niLoad = reFactory.CreatePaymentsInfo();

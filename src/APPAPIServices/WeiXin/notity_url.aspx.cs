@@ -54,6 +54,7 @@ namespace Raldatro.APPAPIServices
         }
         protected void Page_Load(object sender, EventArgs e)
         {
+            string handleKey = null;//本次持有的处理键，没处理完时放开，好让微信重试
             try
             {
                 var inputStream = Request.InputStream;
@@ -73,8 +74,16 @@ namespace Raldatro.APPAPIServices
                         Logger.DebugFormat("微信订单重复回调【{0}】，商户【{1}】", orderResult.transaction_id,orderResult.out_trade_no);
                         return;
                     }
+                    handleKey = string.Format("D.P:{0}", orderResult.transaction_id);
                     var wxService = new MessageServerMultiples().Get(orderResult.appid);
                     fallResult = wxService.GetPlaceAnOrder().GetUnifiedorderInfo(orderResult);
+                    if (fallResult.return_code != "SUCCESS")
+                    {
+                        //微信查询订单未付款
+                        new CacheObjExpirePool().Remove(handleKey);
+                        XmlSerializer.Serialize(fallResult).Save(Response.OutputStream);
+                        return;
+                    }
                     var reFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
                     var niLoad = reFactory.CreatePaymentsInfo();
                     var nBill = reFactory.CreatePaymentsBill();
@@ -149,6 +158,7 @@ namespace Raldatro.APPAPIServices
             }
             catch (Exception dex)
             {
+                if (handleKey != null) new CacheObjExpirePool().Remove(handleKey);
                 Logger.Error(string.Format("延期回调【{0}】", dex.Message), dex);
             }
         }
@@ -164,7 +174,9 @@ namespace Raldatro.APPAPIServices
             var updatUser = reFactory.CreateGpsUser();
             var userBll = new Raldatro.GpsBasicsBll.UserInfo.GpsUserBll();
             var gpsUser = userBll.LoadByMacid(macid);
-            //延长到期时间与报警时间
+            //延长到期时间与报警时间，已过期的从现在算起
+            if (gpsUser.out_time < DateTime.UtcNow) { gpsUser.out_time = DateTime.UtcNow; }
+            if (gpsUser.blockdate < DateTime.UtcNow) { gpsUser.blockdate = DateTime.UtcNow; }
             gpsUser.out_time = gpsUser.out_time.AddMonths(month);
             gpsUser.blockdate = gpsUser.blockdate.AddMonths(month);
             updatUser.Update(gpsUser);

@@ -43,7 +43,7 @@ namespace Raldatro.APPAPIServices
                     MessageServers msServer = serverManage.Get(result.appid);
                     notif = msServer.GetPlaceAnOrder().GetUnifiedorderInfo(result);
                     //成功了
-                    if (result.return_code == "SUCCESS" && result.result_code == "SUCCESS")
+                    if (notif.return_code == "SUCCESS")
                     {
                         var service = ServiceLocator.Instance.GetService<IRepositoryFactory>();
 
