@@ -41,6 +41,10 @@ namespace APPAPIServices.Tests
             var byUser = Send(mds, "user_id=" + device.Id + "&cmd=OIL_CUT&pwd=pw1&cmdPwd=8888");
             Assert.Equal(device.macid, (string)byUser["mac_id"]);
             Assert.Equal("OIL_CUT", (string)byUser["cmd"]);
+
+            // sent at the same time, every command is kept
+            var sent = Enumerable.Range(0, 20).AsParallel().WithDegreeOfParallelism(10).Select(i => (Guid)Send(mds, "macid=" + device.macid + "&cmd=39&pwd=pw1&cmdPwd=8888")["cmdid"]).ToList();
+            Assert.Equal(20, Site.Rows<EquipmentCmd>().Count(c => sent.Contains(c.Id)));
         }
 
         [Fact]
@@ -65,6 +69,7 @@ namespace APPAPIServices.Tests
             var warned = Send(Site.Login("experience", "pw1"), "macid=" + device.macid + "&cmd=39&pwd=pw1&cmdPwd=8888");
             Assert.Equal(401, (int)warned["code"]);
             Assert.Equal("体验账户不能下发命令", (string)warned["msg"]);
+            Assert.Equal(401, (int)Send(Site.Login("experience", "pw1"), "SendType=BATCH&pwd=pw1&cmd=59&mac_ids=" + device.macid)["code"]);
         }
 
         [Fact]

@@ -116,7 +116,7 @@ namespace Raldatro.LocationService.Infrastructure
         public IUnitOfWork GetUnitOfWork() { return this; }
 
         /// <summary>
-        /// 写回本工厂读过的每张表
+        /// 把本工厂读过的每张表里改过、加上与删掉的行并回文件
         /// </summary>
         public void Commit()
         {
@@ -137,13 +137,23 @@ namespace Raldatro.LocationService.Infrastructure
 
         private readonly List<T> rows;
 
+        /// <summary>
+        /// 每行读入（或上次写回）时的 JSON，按 Id；提交时只并回与它不同的行，别的请求同时写的行不被盖掉
+        /// </summary>
+        private readonly Dictionary<object, string> saved = new Dictionary<object, string>();
+
         public JsonRepository()
+        {
+            rows = Read() ?? new List<T>();
+            foreach (var row in rows) saved[IdProperty.GetValue(row, null)] = JsonConvert.SerializeObject(row, Extend.JsonSettings);
+        }
+
+        private List<T> Read()
         {
             lock (JsonRepositoryFactory.FileLock)
             {
-                rows = File.Exists(path) ? JsonConvert.DeserializeObject<List<T>>(File.ReadAllText(path), Extend.JsonSettings) : null;
+                return File.Exists(path) ? JsonConvert.DeserializeObject<List<T>>(File.ReadAllText(path), Extend.JsonSettings) : null;
             }
-            rows = rows ?? new List<T>();
         }
 
         public T Load(object id)
@@ -177,7 +187,24 @@ namespace Raldatro.LocationService.Infrastructure
         {
             lock (JsonRepositoryFactory.FileLock)
             {
-                File.WriteAllText(path, JsonConvert.SerializeObject(rows, Formatting.Indented, Extend.JsonSettings));
+                var current = Read() ?? new List<T>();
+                var ids = new HashSet<object>(rows.Select(row => IdProperty.GetValue(row, null)));
+                foreach (var deleted in saved.Keys.Where(id => !ids.Contains(id)).ToList())
+                {
+                    current.RemoveAll(row => Equals(IdProperty.GetValue(row, null), deleted));
+                    saved.Remove(deleted);
+                }
+                foreach (var row in rows)
+                {
+                    var id = IdProperty.GetValue(row, null);
+                    var json = JsonConvert.SerializeObject(row, Extend.JsonSettings);
+                    string before;
+                    if (saved.TryGetValue(id, out before) && before == json) continue;
+                    var index = current.FindIndex(other => Equals(IdProperty.GetValue(other, null), id));
+                    if (index >= 0) current[index] = row; else current.Add(row);
+                    saved[id] = json;
+                }
+                File.WriteAllText(path, JsonConvert.SerializeObject(current, Formatting.Indented, Extend.JsonSettings));
             }
         }
     }
