@@ -17,6 +17,7 @@ namespace Raldatro.APPAPIServices
 {
     public partial class Command : ValidationBase
     {
+        private readonly BusinessVerification authentication = new BusinessVerification();
         protected void Page_Load(object sender, EventArgs e)
         {
             switch (Requests("method"))
@@ -40,6 +41,14 @@ namespace Raldatro.APPAPIServices
                 return;
             }
 
+            #region 用户是不是试用账户（单个与批量都不能发）
+            if (authentication.IsExperienceAccount(LogingSession) == VerificationEnum.Experience)
+            {
+                Responses(new ResponseData().Fail(lang("ExperienceAccountWarn"), 401).ToJson());
+                return;
+            } 
+            #endregion
+
             var sendType = Requests("SendType");
 
             switch (sendType)
@@ -56,15 +65,6 @@ namespace Raldatro.APPAPIServices
 
         public void BatchCommand()
         {
-            #region 用户是不是试用账户
-            var authentication = new BusinessVerification();
-            if (authentication.IsExperienceAccount(LogingSession) == VerificationEnum.Experience)
-            {
-                Responses(new ResponseData().Fail(lang("ExperienceAccountWarn"), 401).ToJson());
-                return;
-            }
-            #endregion
-
             List<string> devices = Request["mac_ids"].Split(',').ToList();
 
             var immediate = string.IsNullOrEmpty(Request["Immediate"]) ? "" : Request["Immediate"];//立即发送标识
@@ -109,15 +109,6 @@ namespace Raldatro.APPAPIServices
 
         public void SingleCommand()
         {
-            #region 用户是不是试用账户
-            var authentication = new BusinessVerification();
-            if (authentication.IsExperienceAccount(LogingSession) == VerificationEnum.Experience)
-            {
-                Responses(new ResponseData().Fail(lang("ExperienceAccountWarn"), 401).ToJson());
-                return;
-            } 
-            #endregion
-
             IRepositoryFactory repositoryFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
             GpsEquipmentBll eqpt = new GpsEquipmentBll();
 
