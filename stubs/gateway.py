@@ -7,6 +7,7 @@
   gateway.py alarm MACID TYPE        records a device's alarm as an unread UserAlarm
 """
 import datetime
+import fcntl
 import json
 import os
 import sys
@@ -28,6 +29,13 @@ def read(table):
         return json.load(f)
 
 
+def locked(work, *args):
+    """Runs work under the file lock that the site also takes (App_Data/.lock), so neither overwrites the other."""
+    with open(os.path.join(APP_DATA, ".lock"), "a") as lock:
+        fcntl.lockf(lock, fcntl.LOCK_EX)
+        return work(*args)
+
+
 def write(table, rows):
     path = os.path.join(APP_DATA, table + ".json")
     with open(path + ".tmp", "w", encoding="utf-8") as f:
@@ -35,18 +43,22 @@ def write(table, rows):
     os.replace(path + ".tmp", path)
 
 
+def answer_due():
+    commands = read("EquipmentCmd")
+    due = [c for c in commands if not c["IsOK"] and c["SendTime"][:19] <= now()[:19]]
+    for command in due:
+        command["IsOK"] = True
+        command["Msg"] = "%s(%s) OK" % (command["CmdType"], command.get("Param") or "")
+    if due:
+        write("EquipmentCmd", commands)
+
+
 def answer_commands():
     while True:
         try:
-            commands = read("EquipmentCmd")
-            due = [c for c in commands if not c["IsOK"] and c["SendTime"][:19] <= now()[:19]]
-            for command in due:
-                command["IsOK"] = True
-                command["Msg"] = "%s(%s) OK" % (command["CmdType"], command.get("Param") or "")
-            if due:
-                write("EquipmentCmd", commands)
+            locked(answer_due)
         except ValueError:
-            pass  # the site is writing the file just now: try again
+            pass  # a file written by hand just now: try again
         time.sleep(0.5)
 
 
@@ -66,6 +78,6 @@ def alarm(macid, kind):
 
 if __name__ == "__main__":
     if len(sys.argv) > 1:
-        {"report": report, "alarm": alarm}[sys.argv[1]](*sys.argv[2:])
+        locked({"report": report, "alarm": alarm}[sys.argv[1]], *sys.argv[2:])
     else:
         answer_commands()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Web;
 using Newtonsoft.Json;
 using Raldatro.GpsModel;
@@ -88,6 +89,23 @@ namespace Raldatro.LocationService.Infrastructure
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", name);
         }
 
+        /// <summary>
+        /// 读写数据文件：进程内用 FileLock，与别的进程（设备网关）用 App_Data/.lock 的文件锁
+        /// </summary>
+        internal static void Locked(Action work)
+        {
+            lock (FileLock)
+            using (var file = new FileStream(DataPath(".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            {
+                while (true)
+                {
+                    try { file.Lock(0, 1); break; }
+                    catch (IOException) { Thread.Sleep(5); }
+                }
+                work();
+            }
+        }
+
         private readonly Dictionary<Type, IJsonTable> tables = new Dictionary<Type, IJsonTable>();
 
         public IRepository<GpsUser> CreateGpsUser() { return Create<GpsUser>(); }
@@ -144,16 +162,15 @@ namespace Raldatro.LocationService.Infrastructure
 
         public JsonRepository()
         {
-            rows = Read() ?? new List<T>();
+            List<T> read = null;
+            JsonRepositoryFactory.Locked(() => read = Read());
+            rows = read ?? new List<T>();
             foreach (var row in rows) saved[IdProperty.GetValue(row, null)] = JsonConvert.SerializeObject(row, Extend.JsonSettings);
         }
 
         private List<T> Read()
         {
-            lock (JsonRepositoryFactory.FileLock)
-            {
-                return File.Exists(path) ? JsonConvert.DeserializeObject<List<T>>(File.ReadAllText(path), Extend.JsonSettings) : null;
-            }
+            return File.Exists(path) ? JsonConvert.DeserializeObject<List<T>>(File.ReadAllText(path), Extend.JsonSettings) : null;
         }
 
         public T Load(object id)
@@ -185,7 +202,7 @@ namespace Raldatro.LocationService.Infrastructure
 
         public void Save()
         {
-            lock (JsonRepositoryFactory.FileLock)
+            JsonRepositoryFactory.Locked(() =>
             {
                 var current = Read() ?? new List<T>();
                 var ids = new HashSet<object>(rows.Select(row => IdProperty.GetValue(row, null)));
@@ -205,7 +222,7 @@ namespace Raldatro.LocationService.Infrastructure
                     saved[id] = json;
                 }
                 File.WriteAllText(path, JsonConvert.SerializeObject(current, Formatting.Indented, Extend.JsonSettings));
-            }
+            });
         }
     }
 
