@@ -34,7 +34,7 @@ namespace Raldatro.APPAPIServices
         {
             var method = Requests("method");
             IHandleResponse apiser;
-            var parmetDic = GetResponseData();
+            var parameters = GetResponseData();
             if (!ApiServer.TryGetValue(method, out apiser))
             {
                 var apiPars = new
@@ -47,7 +47,7 @@ namespace Raldatro.APPAPIServices
             else
             {
                 apiser.SetResponse(new DataSimpleFactory());
-                foreach (var pk in parmetDic)
+                foreach (var pk in parameters)
                 {
                     apiser.AddParameter(pk.Key, pk.Value);
                 }
@@ -55,12 +55,12 @@ namespace Raldatro.APPAPIServices
                 {
                     var file = HttpContext.Current.Request.Files[fildId];
                     var fileStream = file.InputStream;
-                    var fileBtyes = new byte[fileStream.Length];
-                    fileStream.Read(fileBtyes, 0, fileBtyes.Length);
+                    var fileBytes = new byte[fileStream.Length];
+                    fileStream.Read(fileBytes, 0, fileBytes.Length);
                     apiser.AddParamFileData(fildId, new ParametFileData
                     {
                         FileName = file.FileName,
-                        FileData = fileBtyes,
+                        FileData = fileBytes,
                     });
                 }
                 var outObjc = apiser.Output();
@@ -79,7 +79,7 @@ namespace Raldatro.APPAPIServices
         /// </summary>
         private Dictionary<string, string> GetResponseData()
         {
-            var parmetDic = new Dictionary<string, string>();
+            var parameters = new Dictionary<string, string>();
             var vsJosns = new List<string>();
             foreach (var pk in HttpContext.Current.Request.Form.AllKeys)
             {
@@ -87,7 +87,7 @@ namespace Raldatro.APPAPIServices
                 {
                     continue;
                 }
-                parmetDic.Add(pk, HttpContext.Current.Request.Form[pk].ValidateQuery());
+                parameters.Add(pk, HttpContext.Current.Request.Form[pk].ValidateQuery());
             }
             foreach (var pk in HttpContext.Current.Request.QueryString.AllKeys)
             {
@@ -95,9 +95,9 @@ namespace Raldatro.APPAPIServices
                 {
                     continue;
                 }
-                parmetDic.Add(pk, HttpContext.Current.Request.QueryString[pk].ValidateQuery());
+                parameters.Add(pk, HttpContext.Current.Request.QueryString[pk].ValidateQuery());
             }
-            return parmetDic;
+            return parameters;
         }
 
         protected void Responses(StringBuilder json)

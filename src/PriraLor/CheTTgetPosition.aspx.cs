@@ -47,10 +47,10 @@ namespace Raldatro.APPAPIServices.PriraLor
                     var gpsUserBll = new GpsUserBll().LoadByMacid(Macid);
                     if (gpsUserBll == null)
                         return;
-                    var gpsUserSoft = new GpsUserSortBll().Load(gpsUserBll.SortID);
-                    if(gpsUserSoft!=null)
+                    var gpsUserSort = new GpsUserSortBll().Load(gpsUserBll.SortID);
+                    if(gpsUserSort!=null)
                     {
-                        custid = gpsUserSoft.Id.ToString("n");
+                        custid = gpsUserSort.Id.ToString("n");
                         school_id = custid;
                     }
                     
@@ -59,7 +59,7 @@ namespace Raldatro.APPAPIServices.PriraLor
                         objectid = gpsUserBll.Id.ToString();
                         custname = gpsUserBll.fullName;
                     }
-                    if (gpsUserSoft == null)
+                    if (gpsUserSort == null)
                         return;
 
                     //客户登录
@@ -67,8 +67,8 @@ namespace Raldatro.APPAPIServices.PriraLor
                     {
                         apply = "WeiXing",
                         ISMD5 = false,
-                        LoginName = gpsUserSoft.username,
-                        LoginPassword = gpsUserSoft.password,
+                        LoginName = gpsUserSort.username,
+                        LoginPassword = gpsUserSort.password,
                         LoginType = "ENTERPRISE",
                         loginUrl = "",
                         login_ip = "",

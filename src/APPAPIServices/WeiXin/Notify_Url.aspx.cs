@@ -112,12 +112,12 @@ namespace Raldatro.APPAPIServices
                         }
 
 
-                        int mouthValue = 12;
+                        int monthValue = 12;
                         var productId = notify.AppName;
                         var productConfig = XMLAPI.confings(productId);
                         if (productConfig == null)
                         {
-                            mouthValue = 12;
+                            monthValue = 12;
                         }
                         else
                         {
@@ -127,15 +127,15 @@ namespace Raldatro.APPAPIServices
                                 foreach (var item in configCollect)
                                 {
                                     var configValue = item.Split(':');
-                                    if (int.Parse(configValue[1]) == notify.TotalFee) mouthValue = int.Parse(configValue[0]);
+                                    if (int.Parse(configValue[1]) == notify.TotalFee) monthValue = int.Parse(configValue[0]);
                                 }
                             }
                             catch (Exception ex)
                             {
-                                mouthValue = 12;
+                                monthValue = 12;
                             }
                         }
-                        SetServiceTime(notify.Attach, mouthValue);
+                        SetServiceTime(notify.Attach, monthValue);
                     }
                     else
                     {

@@ -47,10 +47,10 @@ namespace Raldatro.APPAPIServices
                     {
                         var service = ServiceLocator.Instance.GetService<IRepositoryFactory>();
 
-                        var paymentsBillRepostiroy = service.CreatePaymentsBill();
-                        var paymentsInfoRepostiroy = service.CreatePaymentsInfo();
+                        var paymentsBillRepository = service.CreatePaymentsBill();
+                        var paymentsInfoRepository = service.CreatePaymentsInfo();
 
-                        var paymentsInfo = paymentsInfoRepostiroy.Load(result.out_trade_no);
+                        var paymentsInfo = paymentsInfoRepository.Load(result.out_trade_no);
 
                         if (paymentsInfo != null)
                         {
@@ -72,9 +72,9 @@ namespace Raldatro.APPAPIServices
                                 paymentsBillInfo.CommodityType = paymentsInfo.CommodityType;
                                 paymentsBillInfo.TerminalType = paymentsInfo.TerminalType;
 
-                                paymentsBillRepostiroy.Insert(paymentsBillInfo);
+                                paymentsBillRepository.Insert(paymentsBillInfo);
 
-                                paymentsInfoRepostiroy.Delete(paymentsInfo);
+                                paymentsInfoRepository.Delete(paymentsInfo);
 
                                 service.GetUnitOfWork().Commit();
 

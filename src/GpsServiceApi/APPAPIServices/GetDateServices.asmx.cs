@@ -321,11 +321,11 @@ namespace APPAPIServices
         {
             var factory = new DataSimpleFactory();
             var service = ServiceLocator.Instance.GetService<IRepositoryFactory>();
-            var pictureRepostiroy = service.CreatePictureAdvertisement();
+            var pictureRepository = service.CreatePictureAdvertisement();
             // 请求路径
             var HostAddress = Raldatro.XMLSystem.XMLAPI.confings("LOGIN_SITE");
             //根据类型查
-            var pciList = pictureRepostiroy.Query().Where(o => o.Type == PictureType.LOGN_BEFORE).OrderByDescending(o => o.AddTime).Take(2).ToList();
+            var pciList = pictureRepository.Query().Where(o => o.Type == PictureType.LOGN_BEFORE).OrderByDescending(o => o.AddTime).Take(2).ToList();
             if (pciList.Count == 0)
             {
                 Responses(factory.Success("").ToJson());

@@ -122,9 +122,9 @@ namespace Raldatro.APPAPIServices
             var sendTime = string.IsNullOrEmpty(Request["sendTime"]) ? DateTime.UtcNow : Extend.GetDateTime(Request["sendTime"]);//发送命令时间
             if (string.IsNullOrEmpty(macid))
             {
-                var gpsUserRepostiroy = repositoryFactory.CreateGpsUser();
+                var gpsUserRepository = repositoryFactory.CreateGpsUser();
 
-                var gpsUser = gpsUserRepostiroy.Load(new Guid(userid));
+                var gpsUser = gpsUserRepository.Load(new Guid(userid));
 
                 macid = gpsUser.macid;
             }
