@@ -47,17 +47,17 @@ namespace Raldatro.APPAPIServices
                     notifyResult = new MessageServerMultiples().Get(orderQueryReturn.appid).GetPlaceAnOrder().GetUnifiedorderInfo(orderQueryReturn);
                 var repStaticFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
                 var repPlaceOrder = repStaticFactory.CreateDelayPlaceOrder();//PlaceOrder
-                DelayPlaceOrder PaymentsInfo = repPlaceOrder.Load(orderQueryReturn.out_trade_no);
+                DelayPlaceOrder placeOrder = repPlaceOrder.Load(orderQueryReturn.out_trade_no);
                 //判断类型；已付款的订单不再延期
-                if (notifyResult.return_code == "SUCCESS" && PaymentsInfo.StateType != StateType.paySuccess && PaymentsInfo.CommodityType.ToString() == "MacId")
+                if (notifyResult.return_code == "SUCCESS" && placeOrder.StateType != StateType.paySuccess && placeOrder.CommodityType.ToString() == "MacId")
                 {
                     var repPaymentsPackage = repStaticFactory.CreatePaymentManage();
-                    PaymentManage paymentsPackage = repPaymentsPackage.Load(Guid.Parse(PaymentsInfo.ProductId));//支付套餐
+                    PaymentManage paymentsPackage = repPaymentsPackage.Load(Guid.Parse(placeOrder.ProductId));//支付套餐
                     var repGpsUser = repStaticFactory.CreateGpsUser();
-                    GpsUser gpsUser = repGpsUser.Query().Where(row => row.macid == PaymentsInfo.Attach).FirstOrDefault();
+                    GpsUser gpsUser = repGpsUser.Query().Where(row => row.macid == placeOrder.Attach).FirstOrDefault();
                     foreach (PaymentManage.PayPackage package in paymentsPackage.Packages)
                     {
-                        if (package.Id == Guid.Parse(PaymentsInfo.PackageId))
+                        if (package.Id == Guid.Parse(placeOrder.PackageId))
                         {
                             if (gpsUser.out_time < DateTime.UtcNow) { gpsUser.out_time = DateTime.UtcNow; }
                             if (gpsUser.blockdate < DateTime.UtcNow) { gpsUser.blockdate = DateTime.UtcNow; }
@@ -65,14 +65,14 @@ namespace Raldatro.APPAPIServices
                             gpsUser.out_time = gpsUser.out_time.AddMonths(package.Service);
                             gpsUser.blockdate = gpsUser.blockdate.AddMonths(package.Service);
                             repGpsUser.Update(gpsUser);
-                            PaymentsInfo.StateType = StateType.paySuccess;
-                            repPlaceOrder.Update(PaymentsInfo);
+                            placeOrder.StateType = StateType.paySuccess;
+                            repPlaceOrder.Update(placeOrder);
 
-                            AddPaymentsBill(PaymentsInfo);
+                            AddPaymentsBill(placeOrder);
                         }
                     }
                     #region 还是不直接驱动更新的好
-                    PaymentsInfo.StateType = StateType.paySuccess;
+                    placeOrder.StateType = StateType.paySuccess;
                     #endregion
                     repStaticFactory.GetUnitOfWork().Commit();
                 }
@@ -84,28 +84,28 @@ namespace Raldatro.APPAPIServices
             }
         }
 
-        private void AddPaymentsBill(DelayPlaceOrder paymentsInfo)
+        private void AddPaymentsBill(DelayPlaceOrder placeOrder)
         {
             var repStaticFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
             var repPaymentsBill = repStaticFactory.CreatePaymentsBill();//支付记录
             PaymentsBill paymentBill = new PaymentsBill();
             string attach = "";
-            attach = string.Format("imei:{0}", paymentsInfo.Attach);
-            GpsUserServerConfig serverConfig = new GpsUserServerConfigBll().LoadOrDefaultNull(paymentsInfo.Attach);
+            attach = string.Format("imei:{0}", placeOrder.Attach);
+            GpsUserServerConfig serverConfig = new GpsUserServerConfigBll().LoadOrDefaultNull(placeOrder.Attach);
             if (serverConfig != null && !string.IsNullOrEmpty(serverConfig.ICCID))
             {
                 attach += string.Format(",ICCID:{0}", serverConfig.ICCID);
             }
             paymentBill.TradeState = TradeType.SUCCESS;
-            paymentBill.CommodityType = paymentsInfo.CommodityType;
-            paymentBill.TerminalType = paymentsInfo.TerminalType;
+            paymentBill.CommodityType = placeOrder.CommodityType;
+            paymentBill.TerminalType = placeOrder.TerminalType;
             paymentBill.Attach = attach;
             paymentBill.Body = "平台延期";
-            paymentBill.TotalFee = paymentsInfo.TotalFee;
-            paymentBill.UserId = paymentsInfo.UserId;
-            paymentBill.AccounOfId = paymentsInfo.AccounOfId;
-            paymentBill.ProductId = paymentsInfo.ProductId;
-            paymentBill.AddTime = paymentsInfo.AddTime;
+            paymentBill.TotalFee = placeOrder.TotalFee;
+            paymentBill.UserId = placeOrder.UserId;
+            paymentBill.AccounOfId = placeOrder.AccounOfId;
+            paymentBill.ProductId = placeOrder.ProductId;
+            paymentBill.AddTime = placeOrder.AddTime;
             paymentBill.EndTime = DateTime.UtcNow;
             repPaymentsBill.Insert(paymentBill);
             repStaticFactory.GetUnitOfWork().Commit();

@@ -44,20 +44,20 @@ namespace Raldatro.APPAPIServices.PriraLor
                 {
                     Macid = wechatLocationShare.Macid;
                     //根据物理编号找到账户
-                    var gpsUserBll = new GpsUserBll().LoadByMacid(Macid);
-                    if (gpsUserBll == null)
+                    var gpsUser = new GpsUserBll().LoadByMacid(Macid);
+                    if (gpsUser == null)
                         return;
-                    var gpsUserSort = new GpsUserSortBll().Load(gpsUserBll.SortID);
+                    var gpsUserSort = new GpsUserSortBll().Load(gpsUser.SortID);
                     if(gpsUserSort!=null)
                     {
                         custid = gpsUserSort.Id.ToString("n");
                         school_id = custid;
                     }
                     
-                    if (gpsUserBll != null)
+                    if (gpsUser != null)
                     {
-                        objectid = gpsUserBll.Id.ToString();
-                        custname = gpsUserBll.fullName;
+                        objectid = gpsUser.Id.ToString();
+                        custname = gpsUser.fullName;
                     }
                     if (gpsUserSort == null)
                         return;

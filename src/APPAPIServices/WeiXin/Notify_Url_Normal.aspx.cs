@@ -29,17 +29,17 @@ namespace Raldatro.APPAPIServices
                 var sr = new StreamReader(inputStream, Encoding.UTF8);
                 var returnOrder = sr.ReadToEnd();
                 var orderResult = XmlSerializer.Deserialize<OrderQueryReturn>(returnOrder);
-                var fallResult = new NotifyResult();
+                var notifyResult = new NotifyResult();
                 if (orderResult.return_code == "SUCCESS" && orderResult.result_code == "SUCCESS")
                 {
                     var wxService = new MessageServerMultiples().Get(orderResult.appid);
-                    fallResult = wxService.GetPlaceAnOrder().GetUnifiedorderInfo(orderResult);
-                    if (fallResult.return_code == "SUCCESS")
+                    notifyResult = wxService.GetPlaceAnOrder().GetUnifiedorderInfo(orderResult);
+                    if (notifyResult.return_code == "SUCCESS")
                     {
                         var reFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
-                        var niLoad = reFactory.CreatePaymentsInfo();
-                        var nBill = reFactory.CreatePaymentsBill();
-                        var notify = niLoad.Load(orderResult.out_trade_no);
+                        var paymentsInfoRepository = reFactory.CreatePaymentsInfo();
+                        var paymentsBillRepository = reFactory.CreatePaymentsBill();
+                        var notify = paymentsInfoRepository.Load(orderResult.out_trade_no);
                         if (notify != null && notify.TotalFee == int.Parse(orderResult.total_fee) && notify.TradeState != TradeType.SUCCESS)
                         {
                             //修改充值记录为成功
@@ -51,8 +51,8 @@ namespace Raldatro.APPAPIServices
                             notifyBill.TradeState = notify.TradeState;
                             notifyBill.CommodityType = notify.CommodityType;
                             notifyBill.TerminalType = notify.TerminalType;
-                            nBill.Insert(notifyBill);
-                            niLoad.Delete(notify);
+                            paymentsBillRepository.Insert(notifyBill);
+                            paymentsInfoRepository.Delete(notify);
                             reFactory.GetUnitOfWork().Commit();
 
 
@@ -85,10 +85,10 @@ namespace Raldatro.APPAPIServices
                 }
                 else
                 {
-                    fallResult.return_code = "FALL";
-                    fallResult.return_msg = "失败";
+                    notifyResult.return_code = "FALL";
+                    notifyResult.return_msg = "失败";
                 }
-                XmlSerializer.Serialize(fallResult)
+                XmlSerializer.Serialize(notifyResult)
                 .Save(Response.OutputStream);
             }
             catch (Exception dex)

@@ -61,38 +61,38 @@ namespace Raldatro.APPAPIServices
                 var sr = new System.IO.StreamReader(inputStream, Encoding.UTF8);
                 var returnOrder = sr.ReadToEnd();
                 var orderResult = XmlSerializer.Deserialize<OrderQueryReturn>(returnOrder);
-                var fallResult = new NotifyResult();
+                var notifyResult = new NotifyResult();
                 Logger.ErrorFormat("微信支付回调订单结果：{0}", orderResult.ToJson());
                 if (orderResult.return_code == "SUCCESS" && orderResult.result_code == "SUCCESS")
                 {
                     //查看是否处理过该订单
                     if (!SetHandleKey(string.Format("D.P:{0}", orderResult.transaction_id)))
                     {
-                        fallResult.return_code = "SUCCESS";
-                        fallResult.return_msg = "成功";
-                        XmlSerializer.Serialize(fallResult).Save(Response.OutputStream);
+                        notifyResult.return_code = "SUCCESS";
+                        notifyResult.return_msg = "成功";
+                        XmlSerializer.Serialize(notifyResult).Save(Response.OutputStream);
                         Logger.DebugFormat("微信订单重复回调【{0}】，商户【{1}】", orderResult.transaction_id,orderResult.out_trade_no);
                         return;
                     }
                     handleKey = string.Format("D.P:{0}", orderResult.transaction_id);
                     var wxService = new MessageServerMultiples().Get(orderResult.appid);
-                    fallResult = wxService.GetPlaceAnOrder().GetUnifiedorderInfo(orderResult);
-                    if (fallResult.return_code != "SUCCESS")
+                    notifyResult = wxService.GetPlaceAnOrder().GetUnifiedorderInfo(orderResult);
+                    if (notifyResult.return_code != "SUCCESS")
                     {
                         //微信查询订单未付款
                         new CacheObjExpirePool().Remove(handleKey);
-                        XmlSerializer.Serialize(fallResult).Save(Response.OutputStream);
+                        XmlSerializer.Serialize(notifyResult).Save(Response.OutputStream);
                         return;
                     }
                     var reFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
-                    var niLoad = reFactory.CreatePaymentsInfo();
-                    var nBill = reFactory.CreatePaymentsBill();
-                    var notify = niLoad.Load(orderResult.out_trade_no);
+                    var paymentsInfoRepository = reFactory.CreatePaymentsInfo();
+                    var paymentsBillRepository = reFactory.CreatePaymentsBill();
+                    var notify = paymentsInfoRepository.Load(orderResult.out_trade_no);
                     if (notify == null)
                     {
-                        fallResult.return_code = "FALL";
-                        fallResult.return_msg = "失败";
-                        XmlSerializer.Serialize(fallResult).Save(Response.OutputStream);
+                        notifyResult.return_code = "FALL";
+                        notifyResult.return_msg = "失败";
+                        XmlSerializer.Serialize(notifyResult).Save(Response.OutputStream);
                         Logger.DebugFormat("未获取到订单记录【{0}】，商户【{1}】", orderResult.transaction_id, orderResult.out_trade_no);
                         return;
                     }
@@ -105,10 +105,10 @@ namespace Raldatro.APPAPIServices
                     if(notifyBill.Attach != alarmNotifyTips)
                     {
                         attach = string.Format("imei:{0}", notifyBill.Attach);
-                        var GpsUserServerConfig = new GpsUserServerConfigBll().LoadOrDefaultNull(notifyBill.Attach);
-                        if(GpsUserServerConfig != null && !string.IsNullOrEmpty(GpsUserServerConfig.ICCID))
+                        var serverConfig = new GpsUserServerConfigBll().LoadOrDefaultNull(notifyBill.Attach);
+                        if (serverConfig != null && !string.IsNullOrEmpty(serverConfig.ICCID))
                         {
-                            attach += string.Format(",ICCID:{0}", GpsUserServerConfig.ICCID);
+                            attach += string.Format(",ICCID:{0}", serverConfig.ICCID);
                         }
 
 
@@ -144,17 +144,17 @@ namespace Raldatro.APPAPIServices
                     notifyBill.CommodityType = notify.CommodityType;
                     notifyBill.TerminalType = notify.TerminalType;
                     notifyBill.Attach = attach;
-                    nBill.Insert(notifyBill);
-                    niLoad.Delete(notify);
+                    paymentsBillRepository.Insert(notifyBill);
+                    paymentsInfoRepository.Delete(notify);
                     Logger.DebugFormat("微信支付回调成功插入消费记录：{0}", notifyBill.ToJson());
                     reFactory.GetUnitOfWork().Commit();
                 }
                 else
                 {
-                    fallResult.return_code = "FALL";
-                    fallResult.return_msg = "失败";
+                    notifyResult.return_code = "FALL";
+                    notifyResult.return_msg = "失败";
                 }
-                XmlSerializer.Serialize(fallResult).Save(Response.OutputStream);
+                XmlSerializer.Serialize(notifyResult).Save(Response.OutputStream);
             }
             catch (Exception dex)
             {
@@ -171,7 +171,7 @@ namespace Raldatro.APPAPIServices
         {
             Logger.DebugFormat("延期平台服务时间:{0},延期（{1}）个月", macid, month);
             var reFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
-            var updatUser = reFactory.CreateGpsUser();
+            var gpsUserRepository = reFactory.CreateGpsUser();
             var userBll = new Raldatro.GpsBasicsBll.UserInfo.GpsUserBll();
             var gpsUser = userBll.LoadByMacid(macid);
             //延长到期时间与报警时间，已过期的从现在算起
@@ -179,7 +179,7 @@ namespace Raldatro.APPAPIServices
             if (gpsUser.blockdate < DateTime.UtcNow) { gpsUser.blockdate = DateTime.UtcNow; }
             gpsUser.out_time = gpsUser.out_time.AddMonths(month);
             gpsUser.blockdate = gpsUser.blockdate.AddMonths(month);
-            updatUser.Update(gpsUser);
+            gpsUserRepository.Update(gpsUser);
             reFactory.GetUnitOfWork().Commit();
             EventNotice(new GpsBasicsBll.Events.Datas.Users.ModifyUserExpirationEvent()
             {

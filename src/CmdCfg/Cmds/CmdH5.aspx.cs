@@ -61,23 +61,23 @@ namespace Raldatro.APPAPIServices.CmdCfg.Cmds
             macid = Requests("macid");
             var repFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
             var repGpsUser = repFactory.CreateGpsUser();
-            GpsUser g = null;
+            GpsUser gpsUser = null;
             if (!string.IsNullOrEmpty(macid))
             {
-                g = repGpsUser.Query().Where(row => row.macid == macid).FirstOrDefault();
-                userid = g.Id;
-                macid = g.macid;
+                gpsUser = repGpsUser.Query().Where(row => row.macid == macid).FirstOrDefault();
+                userid = gpsUser.Id;
+                macid = gpsUser.macid;
             }
             else
             {
                 userid = Guid.Parse(Requests("userid"));
-                g = repGpsUser.Load(userid);
-                macid = g.macid;
+                gpsUser = repGpsUser.Load(userid);
+                macid = gpsUser.macid;
             }
             UserAgent = RaldatroWebHttpPage.Filter(Request.UserAgent);
-            username = g.fullName;
-            GpsEquipment GpsEquipment = new GpsEquipmentBll().LoadOrDefault(g.macid);
-            userType = GpsEquipment.macname;
+            username = gpsUser.fullName;
+            GpsEquipment gpsEquipment = new GpsEquipmentBll().LoadOrDefault(gpsUser.macid);
+            userType = gpsEquipment.macname;
             imgUrl = confings("imgUrl");
             custid = LogingSession.id;
 
@@ -111,7 +111,7 @@ namespace Raldatro.APPAPIServices.CmdCfg.Cmds
             else
             {
                 cmdStr = "";
-                loginName = g.fullName;
+                loginName = gpsUser.fullName;
             }
             if (!string.IsNullOrEmpty(Requests("cmd_id"))) { cmd_Id_Script = string.Format("showForm({0});", HttpUtility.JavaScriptStringEncode(Requests("cmd_id"), true)); }
         }

@@ -167,8 +167,8 @@ namespace Raldatro.APPAPIServices
                 return;
             }
 
-            var userbll = new GpsEquipmentBll();
-            var gpsequipment = userbll.LoadOrDefault(macid);
+            var equipmentBll = new GpsEquipmentBll();
+            var gpsequipment = equipmentBll.LoadOrDefault(macid);
 
 
             Responses(new
