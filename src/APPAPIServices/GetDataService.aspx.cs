@@ -80,7 +80,6 @@ namespace Raldatro.APPAPIServices
         private Dictionary<string, string> GetResponseData()
         {
             var parameters = new Dictionary<string, string>();
-            var vsJosns = new List<string>();
             foreach (var pk in HttpContext.Current.Request.Form.AllKeys)
             {
                 if (string.IsNullOrEmpty(pk))

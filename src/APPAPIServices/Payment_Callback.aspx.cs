@@ -89,8 +89,7 @@ namespace Raldatro.APPAPIServices
             var repStaticFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
             var repPaymentsBill = repStaticFactory.CreatePaymentsBill();//支付记录
             PaymentsBill paymentBill = new PaymentsBill();
-            string attach = "";
-            attach = string.Format("imei:{0}", placeOrder.Attach);
+            string attach = string.Format("imei:{0}", placeOrder.Attach);
             GpsUserServerConfig serverConfig = new GpsUserServerConfigBll().LoadOrDefaultNull(placeOrder.Attach);
             if (serverConfig != null && !string.IsNullOrEmpty(serverConfig.ICCID))
             {

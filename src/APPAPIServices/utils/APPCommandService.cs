@@ -96,7 +96,6 @@ namespace Raldatro.APPAPIServices.utils
         private Dictionary<string, string> GetResponseData()
         {
             Dictionary<string, string> parameters = new Dictionary<string, string>();
-            List<string> keys = new List<string>();
 
             var Form_keys = HttpContext.Current.Request.Form.AllKeys;
             for (int i = 0; i < Form_keys.Length; i++)

@@ -114,7 +114,7 @@ namespace APPAPIServices
                 //文件
                 foreach (string filekey in HttpContext.Current.Request.Files.AllKeys)
                 {
-                    HttpPostedFile file = HttpContext.Current.Request.Files[filekey] as HttpPostedFile;
+                    HttpPostedFile file = HttpContext.Current.Request.Files[filekey];
                     System.IO.Stream stream = file.InputStream;
 
                     byte[] data = new byte[stream.Length];
@@ -151,7 +151,6 @@ namespace APPAPIServices
         {
             Dictionary<string, string> lis = new Dictionary<string, string>();
 
-            List<string> keys = new List<string>();
 
             String[] post_key = HttpContext.Current.Request.Form.AllKeys;
             foreach (string strKey in post_key)
@@ -288,8 +287,7 @@ namespace APPAPIServices
         {
             try
             {
-                string result = ValidateQueryUtlis.ValidateQuery(HttpContext.Current.Request[para]);
-                return result;
+                return ValidateQueryUtlis.ValidateQuery(HttpContext.Current.Request[para]);
             }
             catch
             {

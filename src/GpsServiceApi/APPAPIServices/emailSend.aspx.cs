@@ -38,7 +38,7 @@ namespace APPAPIServices
             try
             {
                 Client.Send(Message);
-                Response.Write("{\"success\":\"true\",\"info\":\"" + DestMail.ToString() + "\"}");
+                Response.Write("{\"success\":\"true\",\"info\":\"" + DestMail + "\"}");
             }
             catch (Exception mailEx)
             {

@@ -67,7 +67,6 @@ namespace Raldatro.APPAPIServices
         {
             List<string> devices = Request["mac_ids"].Split(',').ToList();
 
-            var immediate = string.IsNullOrEmpty(Request["Immediate"]) ? "" : Request["Immediate"];//立即发送标识
             var sendTime = string.IsNullOrEmpty(Request["sendTime"]) ? DateTime.UtcNow : Extend.GetDateTime(Request["sendTime"]);//发送命令时间
 
             CommandSend send = new CommandSend();
@@ -110,7 +109,6 @@ namespace Raldatro.APPAPIServices
         public void SingleCommand()
         {
             IRepositoryFactory repositoryFactory = ServiceLocator.Instance.GetService<IRepositoryFactory>();
-            GpsEquipmentBll eqpt = new GpsEquipmentBll();
 
             var macid = Request["macid"]; //设备id
             var userid = Request["user_id"]; //用户id
@@ -118,7 +116,6 @@ namespace Raldatro.APPAPIServices
             var cmd = Request["cmd"];//命令类型
             var pwd = Request["pwd"];//登陆密码
             var cmdPwd = Request["cmdPwd"];//命令密码
-            var immediate = string.IsNullOrEmpty(Request["Immediate"]) ? "" : Request["Immediate"];//立即发送标识
             var sendTime = string.IsNullOrEmpty(Request["sendTime"]) ? DateTime.UtcNow : Extend.GetDateTime(Request["sendTime"]);//发送命令时间
             if (string.IsNullOrEmpty(macid))
             {

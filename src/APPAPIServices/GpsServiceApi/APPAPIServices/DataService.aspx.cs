@@ -81,7 +81,7 @@ namespace Raldatro.APPAPIServices
             //获取文件信息
             foreach (string filekey in HttpContext.Current.Request.Files.AllKeys)
             {
-                HttpPostedFile file = HttpContext.Current.Request.Files[filekey] as HttpPostedFile;
+                HttpPostedFile file = HttpContext.Current.Request.Files[filekey];
                 System.IO.Stream stream = file.InputStream;
                 
                 byte[] data = new byte[stream.Length];
