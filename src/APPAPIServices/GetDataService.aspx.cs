@@ -51,13 +51,13 @@ namespace Raldatro.APPAPIServices
                 {
                     apiser.AddParameter(pk.Key, pk.Value);
                 }
-                foreach (var fildId in HttpContext.Current.Request.Files.AllKeys)
+                foreach (var filekey in HttpContext.Current.Request.Files.AllKeys)
                 {
-                    var file = HttpContext.Current.Request.Files[fildId];
+                    var file = HttpContext.Current.Request.Files[filekey];
                     var fileStream = file.InputStream;
                     var fileBytes = new byte[fileStream.Length];
                     fileStream.Read(fileBytes, 0, fileBytes.Length);
-                    apiser.AddParamFileData(fildId, new ParametFileData
+                    apiser.AddParamFileData(filekey, new ParametFileData
                     {
                         FileName = file.FileName,
                         FileData = fileBytes,

@@ -323,15 +323,15 @@ namespace APPAPIServices
             // 请求路径
             var HostAddress = Raldatro.XMLSystem.XMLAPI.confings("LOGIN_SITE");
             //根据类型查
-            var pciList = pictureRepository.Query().Where(o => o.Type == PictureType.LOGN_BEFORE).OrderByDescending(o => o.AddTime).Take(2).ToList();
-            if (pciList.Count == 0)
+            var picList = pictureRepository.Query().Where(o => o.Type == PictureType.LOGN_BEFORE).OrderByDescending(o => o.AddTime).Take(2).ToList();
+            if (picList.Count == 0)
             {
                 Responses(factory.Success("").ToJson());
                 return;
             }
             var result = new List<object>();
             int i = 0;
-            foreach (var pic in pciList)
+            foreach (var pic in picList)
             {
                 if (i == 2)
                 {
